@@ -1,0 +1,714 @@
+using PRIROLOR.Model;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+
+namespace PRIROLOR
+{
+    /// <summary>
+    /// ZIFCFGWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class ZIFCFGWindow : Window, INotifyPropertyChanged
+    {
+        private static List<ZIFCFGWindow.ZIFPortInfo> ports = new List<ZIFCFGWindow.ZIFPortInfo>();
+        private List<ZIFCFGWindow.ZIFPortInfo> options = new List<ZIFCFGWindow.ZIFPortInfo>();
+
+        public ZIFCFGWindow()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Runs once the window is shown. A missing split-port list means no programmer is
+        /// connected, so the window closes before any control is filled in.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (WriterProgramIO.MultiSplitPort == null)
+            {
+                MessageBox.Show("请连接烧录器后重试");
+                this.Close();
+                return;
+            }
+
+            Dictionary<int, string> dictionary1 = new Dictionary<int, string>();
+            Dictionary<int, string> dictionary2 = new Dictionary<int, string>();
+            // Only the low two bits of the port mode matter: 1 is carrier and 2 is multi. Any
+            // other value leaves the mode box unselected, and both group boxes keep their XAML
+            // state.
+            switch (WriterProgramIO.GetPortMode() & 3)
+            {
+                case 1:
+                    // Setting SelectedIndex raises PortModeCbx_SelectionChanged, which writes
+                    // PortMode back and rebuilds the supply list. The assignments below then
+                    // repeat that work.
+                    this.PortModeCbx.SelectedIndex = 0;
+                    this.CarrierGbx.IsEnabled = true;
+                    this.MultiGbx.IsEnabled = false;
+
+                    dictionary1.Add(0, "内部供电(3.3V)");
+                    dictionary1.Add(1, "外部供电");
+                    this.VDDSourceCbx.ItemsSource = dictionary1;
+                    // The dictionary keys run 0..n in insertion order, so the stored supply source
+                    // doubles as the list index. A carrier-mode value of 2 has no matching entry.
+                    this.VDDSourceCbx.SelectedIndex = (int)WriterProgramIO.VDDSource;
+                    break;
+                case 2:
+                    this.PortModeCbx.SelectedIndex = 1;
+                    this.CarrierGbx.IsEnabled = false;
+                    this.MultiGbx.IsEnabled = true;
+
+                    dictionary2.Add(0, "内部供电(3.3V)");
+                    dictionary2.Add(1, "外部供电");
+                    dictionary2.Add(2, "内部供电(5.0V)");
+                    this.VDDSourceCbx.ItemsSource = dictionary2;
+                    this.VDDSourceCbx.SelectedIndex = (int)WriterProgramIO.VDDSource;
+                    break;
+            }
+            
+            // 加载烧写器时引脚默认配置
+            if (WriterProgramIO.pioIndex.VDD == 0U)
+            {
+                this.ZIFCFGTypeCbx.SelectedIndex = 0;
+                // The static list is shared by all five pin boxes and across window instances.
+                // InitialPorts clears it in place rather than replacing it.
+                this.InitialPorts(ref ports, "default");
+                this.VDDCbx.ItemsSource = ports;
+                this.SWDCbx.ItemsSource = ports;
+                this.GNDCbx.ItemsSource = ports;
+                this.SCKCbx.ItemsSource = ports;
+                this.RSTCbx.ItemsSource = ports;
+                
+                this.VDDCbx.DisplayMemberPath = "PortNo";
+                this.VDDCbx.SelectedValuePath = "Value";
+                this.SWDCbx.DisplayMemberPath = "PortNo";
+                this.SWDCbx.SelectedValuePath = "Value";
+                this.GNDCbx.DisplayMemberPath = "PortNo";
+                this.GNDCbx.SelectedValuePath = "Value";
+                this.SCKCbx.DisplayMemberPath = "PortNo";
+                this.SCKCbx.SelectedValuePath = "Value";
+                this.RSTCbx.DisplayMemberPath = "PortNo";
+                this.RSTCbx.SelectedValuePath = "Value";
+                this.VDDCbx.SelectedIndex = 0;
+                this.SWDCbx.SelectedIndex = 1;
+                this.GNDCbx.SelectedIndex = 2;
+                // In the default list of 28 entries, indexes 26 and 27 are pins 27 and 28. The
+                // fixed layout is VDD=1, SWD=2, GND=3, SCK=27, RST=28.
+                this.SCKCbx.SelectedIndex = 26;
+                this.RSTCbx.SelectedIndex = 27;
+                this.VDDCbx.IsEnabled = false;
+                this.SWDCbx.IsEnabled = false;
+                this.GNDCbx.IsEnabled = false;
+                this.SCKCbx.IsEnabled = false;
+                this.RSTCbx.IsEnabled = false;
+                this.PinEnableChkBx.IsChecked = true;
+            }
+            else
+            {
+                this.ZIFCFGTypeCbx.SelectedIndex = 1;
+                this.InitialPorts(ref ports, "custom");
+                this.VDDCbx.IsEnabled = true;
+                this.SWDCbx.IsEnabled = true;
+                this.GNDCbx.IsEnabled = true;
+                this.SCKCbx.IsEnabled = true;
+                this.RSTCbx.IsEnabled = true;
+
+                this.VDDCbx.ItemsSource = ports;
+                this.VDDCbx.DisplayMemberPath = "PortNo";
+                this.VDDCbx.SelectedValuePath = "Value";
+                // The custom list starts at Value "3", so a stored pin value maps to list index
+                // value - 3. For example, stored VDD 5 gives index 2, shown as pin "6".
+                this.VDDCbx.SelectedIndex = Convert.ToInt32((WriterProgramIO.pioIndex.VDD) - 3U);
+                this.SWDCbx.ItemsSource = ports;
+                this.SWDCbx.DisplayMemberPath = "PortNo";
+                this.SWDCbx.SelectedValuePath = "Value";
+                this.SWDCbx.SelectedIndex = Convert.ToInt32((WriterProgramIO.pioIndex.SWD) - 3U);
+                this.GNDCbx.ItemsSource = ports;
+                this.GNDCbx.DisplayMemberPath = "PortNo";
+                this.GNDCbx.SelectedValuePath = "Value";
+                this.GNDCbx.SelectedIndex = Convert.ToInt32((WriterProgramIO.pioIndex.GND) - 3U);
+                this.SCKCbx.ItemsSource = ports;
+                this.SCKCbx.DisplayMemberPath = "PortNo";
+                this.SCKCbx.SelectedValuePath = "Value";
+                this.SCKCbx.SelectedIndex = Convert.ToInt32((WriterProgramIO.pioIndex.SCLK) - 3U);
+                this.RSTCbx.ItemsSource = ports;
+                this.RSTCbx.DisplayMemberPath = "PortNo";
+                this.RSTCbx.SelectedValuePath = "Value";
+                this.RSTCbx.SelectedIndex = Convert.ToInt32((WriterProgramIO.pioIndex.RST) - 3U);
+                this.PinEnableChkBx.IsChecked = false;
+            }
+
+            // MultiSplitPort must hold at least eight entries here, one per socket checkbox
+            // P1..P8.
+            this.P1.IsChecked = WriterProgramIO.MultiSplitPort[0];
+            this.P2.IsChecked = WriterProgramIO.MultiSplitPort[1];
+            this.P3.IsChecked = WriterProgramIO.MultiSplitPort[2];
+            this.P4.IsChecked = WriterProgramIO.MultiSplitPort[3];
+            this.P5.IsChecked = WriterProgramIO.MultiSplitPort[4];
+            this.P6.IsChecked = WriterProgramIO.MultiSplitPort[5];
+            this.P7.IsChecked = WriterProgramIO.MultiSplitPort[6];
+            this.P8.IsChecked = WriterProgramIO.MultiSplitPort[7];
+        }
+
+        /// <summary>
+        /// Fills the list in place with PortNo/Value pairs where Value is PortNo - 1. "default"
+        /// gives pins 1..28 (values 0..27). Any other model string gives only pins 4..25 (values
+        /// 3..24), which keeps the first three and last three pins out of a custom layout.
+        /// </summary>
+        private void InitialPorts(ref List<ZIFCFGWindow.ZIFPortInfo> ports, string model)
+        {
+            ports.Clear();
+            if ("default" == model)
+            {
+                ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+                {
+                    PortNo = "1",
+                    Value = "0"
+                });
+                ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+                {
+                    PortNo = "2",
+                    Value = "1"
+                });
+                ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+                {
+                    PortNo = "3",
+                    Value = "2"
+                });
+            }
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "4",
+                Value = "3"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "5",
+                Value = "4"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "6",
+                Value = "5"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "7",
+                Value = "6"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "8",
+                Value = "7"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "9",
+                Value = "8"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "10",
+                Value = "9"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "11",
+                Value = "10"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "12",
+                Value = "11"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "13",
+                Value = "12"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "14",
+                Value = "13"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "15",
+                Value = "14"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "16",
+                Value = "15"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "17",
+                Value = "16"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "18",
+                Value = "17"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "19",
+                Value = "18"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "20",
+                Value = "19"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "21",
+                Value = "20"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "22",
+                Value = "21"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "23",
+                Value = "22"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "24",
+                Value = "23"
+            });
+            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "25",
+                Value = "24"
+            });
+            if ("default" == model)
+            {
+                ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+                {
+                    PortNo = "26",
+                    Value = "25"
+                });
+                ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+                {
+                    PortNo = "27",
+                    Value = "26"
+                });
+                ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+                {
+                    PortNo = "28",
+                    Value = "27"
+                });
+            }
+        }
+
+        /// <summary>
+        /// Fills Options with the full set of pins 1..28. Because the Options getter returns a new
+        /// copy, Clear and Add here act on that copy, not on the backing list.
+        /// </summary>
+        private void InitialOptions()
+        {
+            this.Options.Clear();
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "1",
+                Value = "0"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "2",
+                Value = "1"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "3",
+                Value = "2"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "4",
+                Value = "3"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "5",
+                Value = "4"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "6",
+                Value = "5"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "7",
+                Value = "6"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "8",
+                Value = "7"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "9",
+                Value = "8"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "10",
+                Value = "9"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "11",
+                Value = "10"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "12",
+                Value = "11"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "13",
+                Value = "12"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "14",
+                Value = "13"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "15",
+                Value = "14"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "16",
+                Value = "15"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "17",
+                Value = "16"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "18",
+                Value = "17"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "19",
+                Value = "18"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "20",
+                Value = "19"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "21",
+                Value = "20"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "22",
+                Value = "21"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "23",
+                Value = "22"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "24",
+                Value = "23"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "25",
+                Value = "24"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "26",
+                Value = "25"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "27",
+                Value = "26"
+            });
+            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            {
+                PortNo = "28",
+                Value = "27"
+            });
+        }
+
+        /// <summary>
+        /// Each get returns a new ObservableCollection copied from the backing list, so callers
+        /// never hold the backing list itself. Set replaces the backing list with a copy of the
+        /// given items.
+        /// </summary>
+        public ObservableCollection<ZIFCFGWindow.ZIFPortInfo> Options
+        {
+            get
+            {
+                ObservableCollection<ZIFCFGWindow.ZIFPortInfo> res = new ObservableCollection<ZIFCFGWindow.ZIFPortInfo>();
+                this.options.ForEach((Action<ZIFCFGWindow.ZIFPortInfo>)(item => res.Add(item)));
+                return res;
+            }
+            set
+            {
+                this.options = ((IEnumerable<ZIFCFGWindow.ZIFPortInfo>)value).ToList<ZIFCFGWindow.ZIFPortInfo>();
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Rebuilds the full 28-pin list, then removes the item selected in each of the five boxes,
+        /// so the opened box is given only pins not already taken. This includes the opened box's
+        /// own current selection.
+        /// </summary>
+        private void PortsDropDownOpened(object sender, EventArgs e)
+        {
+            this.InitialPorts(ref ports, "default");
+            ports.Remove((ZIFCFGWindow.ZIFPortInfo)this.VDDCbx.SelectedItem);
+            ports.Remove((ZIFCFGWindow.ZIFPortInfo)this.SWDCbx.SelectedItem);
+            ports.Remove((ZIFCFGWindow.ZIFPortInfo)this.GNDCbx.SelectedItem);
+            ports.Remove((ZIFCFGWindow.ZIFPortInfo)this.SCKCbx.SelectedItem);
+            ports.Remove((ZIFCFGWindow.ZIFPortInfo)this.RSTCbx.SelectedItem);
+            this.Options = new ObservableCollection<ZIFCFGWindow.ZIFPortInfo>((IEnumerable<ZIFCFGWindow.ZIFPortInfo>)ports);
+            ((System.Windows.Controls.ComboBox)sender).ItemsSource = this.Options;
+        }
+
+        /// <summary>
+        /// Saves the dialog. It does nothing unless all five pins and a supply source are selected.
+        /// Pins are stored by Value, which is the 0-based pin index.
+        /// </summary>
+        private void UpdateZIFConfig(object sender, RoutedEventArgs e)
+        {
+            if (this.VDDCbx.SelectedItem == null || this.SWDCbx.SelectedItem == null || this.GNDCbx.SelectedItem == null || this.SCKCbx.SelectedItem == null || this.RSTCbx.SelectedItem == null)
+                return;
+
+            if (this.VDDSourceCbx.SelectedItem == null)
+            {
+                return;
+            }
+
+            uint vddIndex = Convert.ToUInt32(((ZIFCFGWindow.ZIFPortInfo)this.VDDCbx.SelectedItem).Value);
+            uint swdIndex = Convert.ToUInt32(((ZIFCFGWindow.ZIFPortInfo)this.SWDCbx.SelectedItem).Value);
+            uint gndIndex = Convert.ToUInt32(((ZIFCFGWindow.ZIFPortInfo)this.GNDCbx.SelectedItem).Value);
+            uint sckIndex = Convert.ToUInt32(((ZIFCFGWindow.ZIFPortInfo)this.SCKCbx.SelectedItem).Value);
+            uint rstIndex = Convert.ToUInt32(((ZIFCFGWindow.ZIFPortInfo)this.RSTCbx.SelectedItem).Value);
+
+            // This local list shadows the static ports field within this method.
+            List<uint> ports = new List<uint>() { vddIndex, swdIndex, gndIndex, sckIndex, rstIndex };
+
+            // Counts every element that belongs to a repeated group. Any repeat yields at least 2.
+            // For example, pins {3,3,5,6,7} give 2, and {3,3,3,6,7} give 3. All-distinct pins give
+            // 0 and pass.
+            if (1 < (from x in ports
+                     group x by x into x
+                     where x.Count() > 1
+                     from x2 in x
+                     select x2).Count())
+            {
+                MessageBox.Show("端口冲突");
+                return;
+            }
+            WriterProgramIO.pioIndex.VDD = vddIndex;
+            WriterProgramIO.pioIndex.SWD = swdIndex;
+            WriterProgramIO.pioIndex.GND = gndIndex;
+            WriterProgramIO.pioIndex.SCLK = sckIndex;
+            WriterProgramIO.pioIndex.RST = rstIndex;
+            
+            // The socket list is replaced with a new eight-entry list in P1..P8 order, matching
+            // the indexes read on load.
+            WriterProgramIO.MultiSplitPort = new List<bool>();
+            // These checkboxes are not three-state, so IsChecked always has a value.
+            WriterProgramIO.MultiSplitPort.Add( P1.IsChecked.Value);
+            WriterProgramIO.MultiSplitPort.Add( P2.IsChecked.Value);
+            WriterProgramIO.MultiSplitPort.Add( P3.IsChecked.Value);
+            WriterProgramIO.MultiSplitPort.Add( P4.IsChecked.Value);
+            WriterProgramIO.MultiSplitPort.Add( P5.IsChecked.Value);
+            WriterProgramIO.MultiSplitPort.Add( P6.IsChecked.Value);
+            WriterProgramIO.MultiSplitPort.Add( P7.IsChecked.Value);
+            WriterProgramIO.MultiSplitPort.Add( P8.IsChecked.Value);
+
+            // The selected index equals the dictionary key because keys were added as 0, 1, 2 in
+            // order.
+            byte vddSource = Convert.ToByte(VDDSourceCbx.SelectedIndex);
+            WriterProgramIO.VDDSource = vddSource;
+
+            this.DialogResult = true;
+            this.Close();
+        }
+
+        private void CloseWindow(object sender, RoutedEventArgs e)
+        {
+            this.DialogResult = false;
+            this.Close();
+        }
+
+        /// <summary>
+        /// DropDownClosed fires even when the choice did not change, so closing the box always
+        /// resets the five pins to that layout's starting picks.
+        /// </summary>
+        private void ZIFCFGTypeCbx_DropDownClosed(object sender, EventArgs e)
+        {
+            if (this.ZIFCFGTypeCbx.SelectedItem == null)
+                return;
+            System.Windows.Controls.ComboBoxItem selectedItem = this.ZIFCFGTypeCbx.SelectedItem as System.Windows.Controls.ComboBoxItem;
+      
+            switch (selectedItem.Name)
+            {
+                case "default":
+
+                    this.InitialPorts(ref ports, "default");
+                    // 清空选项
+                    this.VDDCbx.ItemsSource = null;
+                    this.SWDCbx.ItemsSource = null;
+                    this.GNDCbx.ItemsSource = null;
+                    this.SCKCbx.ItemsSource = null;
+                    this.RSTCbx.ItemsSource = null;
+                    // 重新赋值
+                    this.VDDCbx.ItemsSource = ports;
+                    this.SWDCbx.ItemsSource = ports;
+                    this.GNDCbx.ItemsSource = ports;
+                    this.SCKCbx.ItemsSource = ports;
+                    this.RSTCbx.ItemsSource = ports;
+                    // 默认设置
+                    this.VDDCbx.DisplayMemberPath = "PortNo";
+                    this.VDDCbx.SelectedValuePath = "Value";
+                    this.SWDCbx.DisplayMemberPath = "PortNo";
+                    this.SWDCbx.SelectedValuePath = "Value";
+                    this.GNDCbx.DisplayMemberPath = "PortNo";
+                    this.GNDCbx.SelectedValuePath = "Value";
+                    this.SCKCbx.DisplayMemberPath = "PortNo";
+                    this.SCKCbx.SelectedValuePath = "Value";
+                    this.RSTCbx.DisplayMemberPath = "PortNo";
+                    this.RSTCbx.SelectedValuePath = "Value";
+                    this.VDDCbx.SelectedIndex = 0;
+                    this.SWDCbx.SelectedIndex = 1;
+                    this.GNDCbx.SelectedIndex = 2;
+                    // These are the same fixed picks as on load: pins 27 and 28 for SCK and RST.
+                    this.SCKCbx.SelectedIndex = 26;
+                    this.RSTCbx.SelectedIndex = 27;
+
+                    this.VDDCbx.IsEnabled = false;
+                    this.SWDCbx.IsEnabled = false;
+                    this.GNDCbx.IsEnabled = false;
+                    this.SCKCbx.IsEnabled = false;
+                    this.RSTCbx.IsEnabled = false;
+                    this.PinEnableChkBx.IsChecked = true;
+                    break;
+                case "custom":
+                    this.InitialPorts(ref ports, "custom");
+
+                    this.VDDCbx.IsEnabled = true;
+                    this.SWDCbx.IsEnabled = true;
+                    this.GNDCbx.IsEnabled = true;
+                    this.SCKCbx.IsEnabled = true;
+                    this.RSTCbx.IsEnabled = true;
+                    // 清空选项
+                    this.VDDCbx.ItemsSource = null;
+                    this.VDDCbx.ItemsSource = ports;
+
+                    this.SWDCbx.ItemsSource = null;
+                    this.SWDCbx.ItemsSource = ports;
+
+                    this.GNDCbx.ItemsSource = null;
+                    this.GNDCbx.ItemsSource = ports;
+
+                    this.SCKCbx.ItemsSource = null;
+                    this.SCKCbx.ItemsSource = ports;
+
+                    this.RSTCbx.ItemsSource = null;
+                    this.RSTCbx.ItemsSource = ports;
+
+                    this.VDDCbx.DisplayMemberPath = "PortNo";
+                    this.VDDCbx.SelectedValuePath = "Value";
+                    this.SWDCbx.DisplayMemberPath = "PortNo";
+                    this.SWDCbx.SelectedValuePath = "Value";
+                    this.GNDCbx.DisplayMemberPath = "PortNo";
+                    this.GNDCbx.SelectedValuePath = "Value";
+                    this.SCKCbx.DisplayMemberPath = "PortNo";
+                    this.SCKCbx.SelectedValuePath = "Value";
+                    this.RSTCbx.DisplayMemberPath = "PortNo";
+                    this.RSTCbx.SelectedValuePath = "Value";
+                    // In the custom list, indexes 0..4 are pins 4..8, giving five distinct
+                    // starting pins that pass the conflict check.
+                    this.VDDCbx.SelectedIndex = 0;
+                    this.SWDCbx.SelectedIndex = 1;
+                    this.GNDCbx.SelectedIndex = 2;
+                    this.SCKCbx.SelectedIndex = 3;
+                    this.RSTCbx.SelectedIndex = 4;
+
+                    this.PinEnableChkBx.IsChecked = false;
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Writes the chosen mode straight into PortMode when the selection changes, before OK is
+        /// pressed. The supply list gains the 5.0V entry only in multi mode.
+        /// </summary>
+        private void PortModeCbx_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            if (this.PortModeCbx.SelectedItem == null)
+                return;
+            System.Windows.Controls.ComboBoxItem selectedItem = this.PortModeCbx.SelectedItem as System.Windows.Controls.ComboBoxItem;
+            Dictionary<int, string> dictionary1 = new Dictionary<int, string>();
+            Dictionary<int, string> dictionary2 = new Dictionary<int, string>();
+            switch (selectedItem.Name)
+            {
+                case "carrier":
+                    WriterProgramIO.PortMode = WriterProgramIO.EnumPortMode.carrier;
+                    this.CarrierGbx.IsEnabled = true;
+                    this.MultiGbx.IsEnabled = false;
+
+                    dictionary1.Add(0, "内部供电(3.3V)");
+                    dictionary1.Add(1, "外部供电");
+                    this.VDDSourceCbx.ItemsSource = dictionary1;
+                    this.VDDSourceCbx.SelectedIndex = (int)WriterProgramIO.VDDSource;
+                    break;
+                case "multi":
+                    WriterProgramIO.PortMode = WriterProgramIO.EnumPortMode.Multi;
+                    this.CarrierGbx.IsEnabled = false;
+                    this.MultiGbx.IsEnabled = true;
+
+                    dictionary2.Add(0, "内部供电(3.3V)");
+                    dictionary2.Add(1, "外部供电");
+                    dictionary2.Add(2, "内部供电(5.0V)");
+                    this.VDDSourceCbx.ItemsSource = dictionary2;
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// One selectable socket pin. PortNo is the 1-based label shown to the user, and Value is
+        /// the 0-based index as a string that is parsed and stored on save.
+        /// </summary>
+        public class ZIFPortInfo
+        {
+            public string PortNo { get; set; }
+
+            public string Value { get; set; }
+        }
+    }
+}

@@ -1,4 +1,3 @@
-using PRIROLOR.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -7,8 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using static PRIROLOR.Schedule.DataApplication;
-using static PRIROLOR.Writer;
+using static PRIROLOR.Model.Writer;
 
 namespace PRIROLOR.Model
 {
@@ -333,8 +331,8 @@ namespace PRIROLOR.Model
             // example, 131072 gives "128K" and 1536 gives "1K".
             SelectedChip.PRomSize = (chipResource.content.info.promsize / 1024).ToString() + "K";
             // DFlash.MaxSize must be set first, because the next line reads it back.
-            PRIROLOR.Data.DFlash.MaxSize = chipResource.content.info.dromsize;
-            SelectedChip.DRomSize = (PRIROLOR.Data.DFlash.MaxSize / 1024).ToString() + "K";
+            DFlash.MaxSize = chipResource.content.info.dromsize;
+            SelectedChip.DRomSize = (DFlash.MaxSize / 1024).ToString() + "K";
             SelectedChip.vol = chipResource.content.spec.voltagerange;
             package = SelectedChip.package;
             promSize = SelectedChip.PRomSize;

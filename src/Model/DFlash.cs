@@ -102,6 +102,8 @@ namespace PRIROLOR.Model
                     break;
                 default:break;
             }
+            // GetTotalBins lays out what is loaded: the fixed data, the dynamic data or both.
+            GetInstance().DROMCtrlType = Fix.Enable ? (Dynamic.Enable ? "mix" : "fix") : "dyn";
         }
         #region Fix
         public static byte[] GetFixBins()

@@ -92,7 +92,10 @@ namespace PRIROLOR.Model
             public byte[] FixBins;
             public byte[] DynamicBins;
         }
-        public static string ExportToMPFile()
+        /// <summary>
+        /// The .mp file's content: the key type, the key check and the encrypted configuration.
+        /// </summary>
+        internal static byte[] GetMPFileBytes()
         {
             MPFILE_CONTRL mpfile_control = new MPFILE_CONTRL();
             if (RollNumber.Enable)
@@ -114,6 +117,12 @@ namespace PRIROLOR.Model
             string mpfileData = KeyType + keyVerifyLen + keyVerify + mpfileCtrlJsonStr;
             byte[] bytes = Encoding.UTF8.GetBytes(mpfileData);
             #endregion
+            return bytes;
+        }
+
+        public static string ExportToMPFile()
+        {
+            byte[] bytes = GetMPFileBytes();
             #region //写入文件
             SaveFileDialog saveFileDialog = new SaveFileDialog();
             saveFileDialog.Title = "请选择导出量产文件路径";
@@ -313,6 +322,20 @@ namespace PRIROLOR.Model
                 ChipSeries = mpCtrl.chipidstr.Split(new char[] { ',' })[0];
                 ChipModel = mpCtrl.chipidstr.Split(new char[] { ',' })[1];
             }
+        }
+
+        /// <summary>
+        /// After an .mp file is loaded: true puts the writer's present port configuration in
+        /// place of the file's, false keeps the file's.
+        /// </summary>
+        public static void ApplyPortConfig(bool keepPresent)
+        {
+            if (!keepPresent)
+                return;
+            byte[] pio = WriterProgramIO.GetPIOConfig();
+            Array.Copy(pio, ConfigResource.ProgramConfigInfo.custinfo, pio.Length);
+            ConfigResource.ProgramConfigInfo.custinfo[24] = WriterProgramIO.GetPortMode();
+            ConfigResource.ProgramConfigInfo.custinfo[25] = WriterProgramIO.VDDSource;
         }
 
         private static void GetMPImageCtrlInfo(MPFILE_CONTRL mpfile)

@@ -1,4 +1,3 @@
-using PRIROLOR.MsgSet;
 using System.Timers;
 
 namespace PRIROLOR.Model

@@ -1,4 +1,3 @@
-using PRIROLOR.Helper;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -222,6 +221,8 @@ namespace PRIROLOR.Model
         public static List<UserOption> GetUserOptions(string series)
         {
             List<UserOption> userOptions = new List<UserOption>();
+            // The entries of an earlier chip give way to this chip's.
+            SelectedUserOption.Clear();
             // Find returns null if the configuration has no option group of type "user", and
             // reading .item then throws.
             foreach (var item in ConfigResource.chipResource.content.option.Find(x => x.type == "user").item)
@@ -239,9 +240,6 @@ namespace PRIROLOR.Model
                 // 将项和内容合在一起
                 userOptions.Add(new UserOption(optionInfo.Name, tables));
 
-                // Entries are appended and never cleared. After a second call the list holds
-                // earlier entries too, and GetSelectedOption returns the first entry whose name
-                // matches.
                 SelectedUserOption.Add(optionInfo);
             }
             // Replaces the display list that ModifySelectedUserOption and GetSelectedOptionName
@@ -253,6 +251,7 @@ namespace PRIROLOR.Model
         public static List<ProtectionOption> GetProtectionOptions(string series)
         {
             List<ProtectionOption> protectionOptions = new List<ProtectionOption>();
+            SelectedProtectionOption.Clear();
             foreach (var item in ConfigResource.chipResource.content.option.Find(x => x.type == "protection").item)
             {
                 // 得到选项信息
@@ -268,8 +267,6 @@ namespace PRIROLOR.Model
                 // 将项和内容合在一起
                 protectionOptions.Add(new ProtectionOption(optionInfo.Name, tables));
 
-                // Appended without clearing, so on repeated calls the first matching entry wins in
-                // GetSelectedOption.
                 SelectedProtectionOption.Add(optionInfo);
             }
             DisplayProtectionOption = protectionOptions;

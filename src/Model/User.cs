@@ -3,14 +3,10 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows;
-using PRIROLOR.Model.Config;
-using PRIROLOR.ViewModel;
 using Newtonsoft.Json;
 using PRIROLOR.Util;
 using System.Reflection;
 using System.IO;
-using PRIROLOR.View.DialogWindow;
-using ViewHelper;
 using System.Runtime.Remoting.Metadata.W3cXsd2001;
 using System.Windows.Interop;
 

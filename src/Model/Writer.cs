@@ -12,7 +12,6 @@ using System.Windows;
 using System.Windows.Threading;
 using static PRIROLOR.Util.FileIO;
 
-using static PRIROLOR.Util.ToolExtension;
 using Microsoft.Win32;
 using PRIROLOR.Util;
 
@@ -723,21 +722,28 @@ namespace PRIROLOR.Model
             ConcurrentQueueHelper<StructReceiveData>.Clear();
             CMD cmd = CMDSet.GetInstance().GetCMDByTag(operate);
 
-            // The returned task is not awaited, so the caller does not see the result or the
-            // timeout text.
+            // The task has ended when this returns; a timeout reaches the log as a failure.
             var task = CreateSendCmdTask(new object[] { cmd.Type, cmd.ID, cmd.Data, cmd.DataLength, cmd.TimeOut });
+            ReportTimeout(task);
+        }
+        private void ReportTimeout(Task<object[]> task)
+        {
+            if (task.Status == TaskStatus.RanToCompletion && task.Result[2] is string text && text.StartsWith("操作超时"))
+                ReportLogUpdateUI("log", new object[] { task.Result[1], "失败 " + text });
         }
         public void SendPackages(object operate)
         {
             CMDSet cmdSet = CMDSet.GetInstance();
             CMD cmd = cmdSet.GetCMDByTag(operate);
             var task = CreateSendPackagesTask(new object[] { cmd.Type, cmd.ID, cmd.Data, cmd.StartAddress, cmd.EndAddress, cmd.TimeOut, cmd.packageLength, cmd.Offset });
+            ReportTimeout(task);
         }
         public void SendPackagesBlock(object operate)
         {
             CMDSet cmdSet = CMDSet.GetInstance();
             CMD cmd = cmdSet.GetCMDByTag(operate);
             var task = CreateSendPackagesBlockTask(new object[] { cmd.Type, cmd.ID, cmd.Data, cmd.StartAddress, cmd.EndAddress, cmd.TimeOut, cmd.packageLength, cmd.Offset });
+            ReportTimeout(task);
         }
         /* 发送数据到USB编程头 */
         public void SendImagePackages(object operate)
@@ -745,6 +751,7 @@ namespace PRIROLOR.Model
             CMDSet cmdSet = CMDSet.GetInstance();
             CMD cmd = cmdSet.GetCMDByTag(operate);
             var task = CreateSendImagePackagesTask(new object[] { cmd.Type, cmd.ID, cmd.Data, cmd.StartAddress, cmd.EndAddress, cmd.TimeOut, cmd.packageLength, cmd.cmdidx, cmd.subidx });
+            ReportTimeout(task);
         }
         #region IFX用于数据校验CUSTOMER DATA
         /* 发送数据到USB编程头 */
@@ -753,6 +760,7 @@ namespace PRIROLOR.Model
             CMDSet cmdSet = CMDSet.GetInstance();
             CMD cmd = cmdSet.GetCMDByTag(operate);
             var task = CreateSendIFXCmdPackagesTask(new object[] { cmd.Type, cmd.ID, cmd.Data, cmd.StartAddress, cmd.EndAddress, cmd.TimeOut, cmd.packageLength, cmd.ruid });
+            ReportTimeout(task);
         }
         /* 发送数据到USB编程头 */
         public void SendIFXCmdOnce(object operate)

@@ -1,5 +1,4 @@
 using PRIROLOR.Model;
-using PRIROLOR.Model.ConfigResource;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;

@@ -1,5 +1,5 @@
-using PRIROLOR.Model.ConfigResource;
-using PRIROLOR.Model.DFlash;
+using PRIROLOR.Model;
+using static PRIROLOR.Model.DFlash;
 using PRIROLOR.Util;
 using Microsoft.Win32;
 using System;

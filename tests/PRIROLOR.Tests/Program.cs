@@ -1,0 +1,125 @@
+using PRIROLOR.Model;
+using PRIROLOR.Stubs;
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+// The model keeps its state in singletons and statics, as the program does: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PRIROLOR.Tests
+{
+    /// <summary>
+    /// Starts the model the way the main window does, with the user data folder in a folder of
+    /// the test run's own, and plays the writer with the stand-in.
+    /// </summary>
+    static class Program
+    {
+        public static readonly string ConfigHome = Path.Combine(Path.GetTempPath(), "prirolor-tests-" + Guid.NewGuid().ToString("N"));
+        public static readonly ConcurrentQueue<string> Log = new ConcurrentQueue<string>();
+        public static double Progress;
+
+        static Program()
+        {
+            // Mono takes the application data folder from XDG_CONFIG_HOME.
+            Directory.CreateDirectory(ConfigHome);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigHome);
+        }
+
+        public static void Start()
+        {
+            ConfigResource.GetInstance();
+            User.GetInstance();
+            Option.GetInstance();
+            DFlash.GetInstance();
+            IFX.GetInstance();
+            Encryption.GetInstance();
+            RollNumber.GetInstance();
+            Signature.GetInstance();
+            SourceFile.GetInstance();
+            HeadFW.GetInstance();
+            WriterFW.GetInstance();
+            WriterProgramIO.GetInstance();
+            MassProduction.GetInstance();
+            // xunit waits for every operation started under its context, and Writer's worker
+            // never ends: the worker starts without one, as on the window's thread it would not
+            // be waited for.
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            Writer writer = Writer.GetInstance();
+            SynchronizationContext.SetSynchronizationContext(context);
+            writer.ConnectedStatusUpdateUI = (s, connected) => Log.Enqueue(connected ? "connected" : "disconnected");
+            writer.ReportLogUpdateUI = (type, log) =>
+            {
+                object[] item = log as object[];
+                if (type == "progress")
+                    Progress = Convert.ToDouble(item[1]);
+                Log.Enqueue(item == null ? log.ToString() : item[0] + " " + item[1]);
+            };
+            writer.ReportProgressUpdateUI = x => { };
+            writer.ReportProgressUpdateUIBar = x => { };
+            WriterProgramIO.ProgramIOUpdateUI = pins => Log.Enqueue(string.Join("  ", pins.Select(x => x[0] + ":" + x[1])));
+        }
+
+        /// <summary>
+        /// The chip choice of the main window: the chip resource, then its option lists.
+        /// </summary>
+        public static void SelectChip(string series, string model)
+        {
+            Start();
+            string package = string.Empty, promSize = string.Empty, dromSize = string.Empty, vol = string.Empty;
+            ConfigResource.GetChipResource(series, model, ref package, ref promSize, ref dromSize, ref vol);
+            MassProduction.ChipSeries = series;
+            MassProduction.ChipModel = model;
+            Option.GetUserOptions(series);
+            Option.GetProtectionOptions(series);
+        }
+
+        /// <summary>
+        /// Hands a fresh stand-in to HidDevice as the opened writer, which sends the connect
+        /// commands; the log starts empty after them.
+        /// </summary>
+        public static WriterStandIn Connect(bool silent = false)
+        {
+            Start();
+            HidDevice.GetInstance().Close();
+            WriterStandIn writer = new WriterStandIn { Silent = silent };
+            writer.PIO[0] = 1;
+            writer.PIO[4] = 26;
+            writer.PIO[5] = 27;
+            HidDevice.GetInstance().Attach(writer, WriterStandIn.ReportLength, WriterStandIn.ReportLength);
+            Thread.Sleep(200);
+            ClearLog();
+            return writer;
+        }
+
+        public static void ClearLog()
+        {
+            while (Log.TryDequeue(out _))
+            {
+            }
+            Progress = 0;
+        }
+
+        public static bool Logged(string text, int milliseconds = 2000)
+        {
+            for (int waited = 0; waited < milliseconds; waited += 20)
+            {
+                if (Log.Any(x => x.Contains(text)))
+                    return true;
+                Thread.Sleep(20);
+            }
+            return false;
+        }
+
+        public static string Write(string name, string content)
+        {
+            string path = Path.Combine(ConfigHome, name);
+            File.WriteAllText(path, content);
+            return path;
+        }
+    }
+}

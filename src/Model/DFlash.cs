@@ -52,7 +52,8 @@ namespace PRIROLOR.Model
                     Fix.Enable = true;
                     break;
                 case ".vhex":
-                    TransHelper.VHexStrToBins(strOutput, ref startAddress, ref bins, ref errMsg);
+                    if (!TransHelper.VHexStrToBins(strOutput, ref startAddress, ref bins, ref errMsg))
+                        break;
                     if (Dynamic.Bins != null && Dynamic.StartAddress < bins.Length)
                     {
                         errMsg = "DFlash内容地址有重复,请检查";

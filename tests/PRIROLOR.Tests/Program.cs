@@ -2,8 +2,10 @@ using PRIROLOR.Model;
 using PRIROLOR.Stubs;
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using Xunit;
 
@@ -55,8 +57,9 @@ namespace PRIROLOR.Tests
             writer.ReportLogUpdateUI = (type, log) =>
             {
                 object[] item = log as object[];
+                // Reports reach the log from the thread pool, not always in order.
                 if (type == "progress")
-                    Progress = Convert.ToDouble(item[1]);
+                    Progress = Math.Max(Progress, Convert.ToDouble(item[1]));
                 Log.Enqueue(item == null ? log.ToString() : item[0] + " " + item[1]);
             };
             writer.ReportProgressUpdateUI = x => { };
@@ -70,6 +73,10 @@ namespace PRIROLOR.Tests
         public static void SelectChip(string series, string model)
         {
             Start();
+            // Each test starts from the program's defaults for the switches it may turn on.
+            RollNumber.Enable = false;
+            DFlash.Enable = false;
+            SourceFile.MPFileEnableFlag = false;
             string package = string.Empty, promSize = string.Empty, dromSize = string.Empty, vol = string.Empty;
             ConfigResource.GetChipResource(series, model, ref package, ref promSize, ref dromSize, ref vol);
             MassProduction.ChipSeries = series;
@@ -106,13 +113,36 @@ namespace PRIROLOR.Tests
 
         public static bool Logged(string text, int milliseconds = 2000)
         {
-            for (int waited = 0; waited < milliseconds; waited += 20)
+            for (int waited = 0; !Log.Any(x => x.Contains(text)); waited += 20)
             {
-                if (Log.Any(x => x.Contains(text)))
-                    return true;
+                if (waited >= milliseconds)
+                    return false;
                 Thread.Sleep(20);
             }
-            return false;
+            return true;
+        }
+
+        /// <summary>
+        /// An Intel hex file of data records of 16 bytes from address, then the end record.
+        /// </summary>
+        public static string Hex(uint address, byte[] data)
+        {
+            StringBuilder hex = new StringBuilder();
+            for (int i = 0; i < data.Length; i += 16)
+            {
+                byte[] record = new byte[] { (byte)Math.Min(16, data.Length - i), (byte)((address + i) >> 8), (byte)(address + i), 0 }
+                    .Concat(data.Skip(i).Take(16)).ToArray();
+                hex.AppendFormat(":{0}{1:X2}\r\n", BitConverter.ToString(record).Replace("-", ""), (byte)-record.Sum(x => x));
+            }
+            return hex + ":00000001FF\r\n";
+        }
+
+        /// <summary>
+        /// The data of packaged frames, each without its header.
+        /// </summary>
+        public static byte[] Joined(IEnumerable<WriterStandIn.Frame> frames, int header)
+        {
+            return frames.SelectMany(x => x.Data.Skip(header)).ToArray();
         }
 
         public static string Write(string name, string content)

@@ -24,20 +24,7 @@ namespace PRIROLOR
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            ConfigResource.GetInstance();
-            User.GetInstance();
-            Option.GetInstance();
-            DFlash.GetInstance();
-            IFX.GetInstance();
-            Encryption.GetInstance();
-            RollNumber.GetInstance();
-            Signature.GetInstance();
-            SourceFile.GetInstance();
-            HeadFW.GetInstance();
-            WriterFW.GetInstance();
-            WriterProgramIO.GetInstance();
-            MassProduction.GetInstance();
-            Writer writer = Writer.GetInstance();
+            Writer writer = CMDSet.Start();
             writer.ConnectedStatusUpdateUI = (s, connected) => Dispatcher.BeginInvoke(new Action(() => ConnectedTbk.Text = connected ? "烧录器已连接" : "烧录器未连接"));
             writer.ReportLogUpdateUI = ReportLog;
             writer.ReportProgressUpdateUI = ReportProgress;

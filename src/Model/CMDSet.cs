@@ -261,6 +261,27 @@ namespace PRIROLOR.Model
 
         #region 作业
         /// <summary>
+        /// 启动: unpacks the resources, reads the chip model and creates every model class.
+        /// </summary>
+        public static Writer Start()
+        {
+            ConfigResource.GetInstance();
+            User.GetInstance();
+            Option.GetInstance();
+            DFlash.GetInstance();
+            IFX.GetInstance();
+            Encryption.GetInstance();
+            RollNumber.GetInstance();
+            Signature.GetInstance();
+            SourceFile.GetInstance();
+            HeadFW.GetInstance();
+            WriterFW.GetInstance();
+            WriterProgramIO.GetInstance();
+            MassProduction.GetInstance();
+            return Writer.GetInstance();
+        }
+
+        /// <summary>
         /// 下载工程: exchanges the key, builds the image control data (unless an .mp file holds
         /// it), then sends the project's parts.
         /// </summary>

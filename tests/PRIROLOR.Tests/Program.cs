@@ -33,25 +33,11 @@ namespace PRIROLOR.Tests
 
         public static void Start()
         {
-            ConfigResource.GetInstance();
-            User.GetInstance();
-            Option.GetInstance();
-            DFlash.GetInstance();
-            IFX.GetInstance();
-            Encryption.GetInstance();
-            RollNumber.GetInstance();
-            Signature.GetInstance();
-            SourceFile.GetInstance();
-            HeadFW.GetInstance();
-            WriterFW.GetInstance();
-            WriterProgramIO.GetInstance();
-            MassProduction.GetInstance();
-            // xunit waits for every operation started under its context, and Writer's worker
-            // never ends: the worker starts without one, as on the window's thread it would not
-            // be waited for.
+            // xunit waits for every operation started under its synchronization context, and
+            // Writer's worker never ends, so the worker starts outside that context.
             SynchronizationContext context = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(null);
-            Writer writer = Writer.GetInstance();
+            Writer writer = CMDSet.Start();
             SynchronizationContext.SetSynchronizationContext(context);
             writer.ConnectedStatusUpdateUI = (s, connected) => Log.Enqueue(connected ? "connected" : "disconnected");
             writer.ReportLogUpdateUI = (type, log) =>

@@ -123,7 +123,9 @@ namespace PRIROLOR.Tests
             Assert.Equal(fix, DFlash.GetTotalBins().Take(18));
             Assert.Equal(BitConverter.GetBytes(18).Concat(BitConverter.GetBytes(WordSum(fix))), DFlash.GetFixDataCheckSum());
 
-            // Offline data: region, count, address, length and index, then the records.
+            // Offline data: region, count, address, length and index, then the records. The
+            // header is measured with the system's line ending ("\r\n" on Windows, "\n" under
+            // Mono), so the file is written with it.
             string nl = Environment.NewLine;
             DFlash.LoadFile(Program.Write("dyn.txt", "0" + nl + "3" + nl + "0x100" + nl + "4" + nl + "1" + nl + "AAAABBBBCCCC"), ref error);
             Assert.Equal(string.Empty, error);

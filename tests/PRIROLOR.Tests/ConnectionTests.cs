@@ -26,6 +26,10 @@ namespace PRIROLOR.Tests
             Assert.Equal(WriterProgramIO.EnumPortMode.Multi, WriterProgramIO.PortMode);
             Assert.Equal(4u, WriterProgramIO.pioIndex.VDD);
             Assert.Equal(new[] { true, false, true }, WriterProgramIO.MultiSplitPort.GetRange(0, 3));
+
+            // A writer that goes away ends the reads, and the window is told.
+            writer.Dispose();
+            Assert.True(Program.Logged("disconnected"));
         }
 
         [Fact]

@@ -112,8 +112,9 @@ namespace PRIROLOR.Util
                 bw.Write(byteData);
                 bw.Close();
             }
-            catch (IOException)
+            catch (IOException er)
             {
+                MessageBox.Show(er.Message + "\r\n");
                 return;
             }
             finally

@@ -101,7 +101,7 @@ namespace PRIROLOR.Util
                 {
                     //:[dwRecordLen] [2Byte     ] [byRecordType] [dwDataLen] [CheckSum]
                     //:[LL]          [OFFSET    ] [TT]         [DD....]     [CC]
-                    texts1 = Regex.Split(strLine, @"([01][A-Fa-f0-9])([A-Fa-f0-9]{4})(\d{2})(([A-Fa-f0-9]{2}){0,16})([A-Fa-f0-9]{2})", RegexOptions.Multiline);
+                    texts1 = Regex.Split(strLine, @"([A-Fa-f0-9]{2})([A-Fa-f0-9]{4})(\d{2})(([A-Fa-f0-9]{2}){0,255})([A-Fa-f0-9]{2})", RegexOptions.Multiline);
                 }
                 catch (ArgumentException)
                 {
@@ -116,13 +116,23 @@ namespace PRIROLOR.Util
                 }
                 dwRecordLen = Convert.ToByte(texts1[1], 16);
                 byRecordType = Convert.ToByte(texts1[3], 16);
+                //校验和: 记录的全部字节(长度,地址,类型,数据,校验)之和为0; 校验字节是最后一个捕获组
+                byte recordSum = 0;
+                string recordBytes = texts1[1] + texts1[2] + texts1[3] + texts1[4] + texts1[texts1.Length - 2];
+                for (int k = 0; k < recordBytes.Length; k += 2)
+                    recordSum += Convert.ToByte(recordBytes.Substring(k, 2), 16);
+                if (recordSum != 0)
+                {
+                    errcode = 15;
+                    return false;
+                }
 
                 switch (byRecordType)
                 {
                     case 0: //数据记录
                         offsetAddr = Convert.ToUInt32(texts1[2], 16) + dwINRecordOffset + offsetData;
 
-                        dwDataEndAddr = offsetAddr + Convert.ToUInt32(texts1[1], 16);
+                        dwDataEndAddr = Math.Max(dwDataEndAddr, offsetAddr + Convert.ToUInt32(texts1[1], 16));
 
                         if (bIsFirstDataRecord == true)
                         {
@@ -431,7 +441,7 @@ namespace PRIROLOR.Util
             sb.Append("addr     ");
             for (int i = 0; i < 16; i++)
             {
-                sb.Append(i.ToString("D2") + " ");
+                sb.Append(i.ToString("X2") + " ");
             }
             sb.Append("\n");
             for (int i = 0; i < len; i++)
@@ -577,7 +587,7 @@ namespace PRIROLOR.Util
 
         public static byte[] GetBytesData(uint data)
         {
-            byte[] tmp = new byte[5];
+            byte[] tmp = new byte[4];
             for (int i = 0; i < 4; i++)
             {
                 tmp[i] = (byte)((data >> (i * 8)) & 0xFF);
@@ -733,8 +743,7 @@ namespace PRIROLOR.Util
                 {
                     for (int j = 0; j < 4; j++)
                     {
-                        res[j + i * 4] = (byte)(Din[i] & 0xFF);
-                        Din[i] = Din[i] >> 8;
+                        res[j + i * 4] = (byte)((Din[i] >> j * 8) & 0xFF);
                     }
                 }
             }
@@ -753,7 +762,7 @@ namespace PRIROLOR.Util
             //格式化为偶数
             hexString = hexString.Replace(" ", "");
             if ((hexString.Length % 2) != 0)
-                hexString += " ";
+                hexString = hexString.Insert(hexString.Length - 1, "0");
             byte[] returnBytes = new byte[hexString.Length / 2];
             for (int i = 0; i < returnBytes.Length; i++)
                 returnBytes[i] = Convert.ToByte(hexString.Substring(i * 2, 2), 16);
@@ -813,7 +822,8 @@ namespace PRIROLOR.Util
             public override Type BindToType(string assemblyName, string typeName)
             {
                 System.Reflection.Assembly myAssembly = System.Reflection.Assembly.GetExecutingAssembly();
-                return myAssembly.GetType(typeName);
+                // A type this assembly doesn't hold is refused, not left to the formatter's own loading.
+                return myAssembly.GetType(typeName) ?? throw new System.Runtime.Serialization.SerializationException(typeName);
             }
         }
 

@@ -50,6 +50,14 @@ namespace PRIROLOR.Tests
             SourceFile.Import(binPath);
             Assert.Equal(new[] { 0, 9 }, new[] { SourceFile.StartAddress, SourceFile.EndAddress });
             Assert.Equal(WordSum(bin), (uint)SourceFile.CheckSumVerify);
+
+            // Records of 32 bytes, and a last record below the highest address, give the whole image.
+            SourceFile.Import(Program.Write("wide.hex", Program.Hex(0x200, Image, 32)));
+            Assert.Equal(Image, SourceFile.BinBytes);
+            string[] records = Program.Hex(0x200, Image).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            SourceFile.Import(Program.Write("order.hex", string.Join("\r\n", records[0], records[2], records[1], records[3])));
+            Assert.Equal(Image, SourceFile.BinBytes);
+            Assert.Equal(0x227, SourceFile.EndAddress);
         }
 
         [Fact]
@@ -62,6 +70,10 @@ namespace PRIROLOR.Tests
             Assert.Equal(Image, SourceFile.BinBytes);
             // Data must start on a word boundary; the image is dropped and the window reports it.
             SourceFile.Import(Program.Write("odd.hex", Program.Hex(0x202, Image)));
+            Assert.False(SourceFile.Enable);
+            // So is a record whose checksum doesn't fit its bytes.
+            SourceFile.Import(Program.Write("app.hex", Program.Hex(0x200, Image)));
+            SourceFile.Import(Program.Write("bad.hex", Program.Hex(0x200, Image).Replace(":1002000001", ":1002000002")));
             Assert.False(SourceFile.Enable);
         }
 
@@ -265,6 +277,11 @@ namespace PRIROLOR.Tests
             Assert.Equal(new byte[] { 0, 1, 2, 26, 27 }, ConfigResource.GetProgramInfo().custinfo.Take(5));
             MassProduction.ApplyPortConfig(true);
             Assert.Equal(new byte[] { 3, 4, 5, 6, 7 }, ConfigResource.GetProgramInfo().custinfo.Take(5));
+
+            // The file's parts are read back as the program's own types only.
+            string other;
+            TransHelper.serializeObjToStr(new Version(1, 2), out other);
+            Assert.False(TransHelper.deserializeStrToObj(other, out _));
         }
     }
 }

@@ -109,15 +109,16 @@ namespace PRIROLOR.Tests
         }
 
         /// <summary>
-        /// An Intel hex file of data records of 16 bytes from address, then the end record.
+        /// An Intel hex file of data records of 16 bytes (or recordLength) from address, then the
+        /// end record.
         /// </summary>
-        public static string Hex(uint address, byte[] data)
+        public static string Hex(uint address, byte[] data, int recordLength = 16)
         {
             StringBuilder hex = new StringBuilder();
-            for (int i = 0; i < data.Length; i += 16)
+            for (int i = 0; i < data.Length; i += recordLength)
             {
-                byte[] record = new byte[] { (byte)Math.Min(16, data.Length - i), (byte)((address + i) >> 8), (byte)(address + i), 0 }
-                    .Concat(data.Skip(i).Take(16)).ToArray();
+                byte[] record = new byte[] { (byte)Math.Min(recordLength, data.Length - i), (byte)((address + i) >> 8), (byte)(address + i), 0 }
+                    .Concat(data.Skip(i).Take(recordLength)).ToArray();
                 hex.AppendFormat(":{0}{1:X2}\r\n", BitConverter.ToString(record).Replace("-", ""), (byte)-record.Sum(x => x));
             }
             return hex + ":00000001FF\r\n";

@@ -79,6 +79,13 @@ namespace PRIROLOR
                 return;
             string package = string.Empty, promSize = string.Empty, dromSize = string.Empty, vol = string.Empty;
             ConfigResource.GetChipResource((string)SeriesCbx.SelectedItem, (string)ModelCbx.SelectedItem, ref package, ref promSize, ref dromSize, ref vol);
+            if (!ConfigResource.Enable)
+            {
+                ChipInfoTbk.Text = "芯片配置文件有误";
+                UserOptionIcl.ItemsSource = null;
+                ProtectionOptionIcl.ItemsSource = null;
+                return;
+            }
             MassProduction.ChipSeries = (string)SeriesCbx.SelectedItem;
             MassProduction.ChipModel = (string)ModelCbx.SelectedItem;
             ChipInfoTbk.Text = string.Format("封装 {0}   PROM {1}   DROM {2}   电压 {3}V", package, promSize, dromSize, vol);
@@ -163,7 +170,7 @@ namespace PRIROLOR
             dialog.Filter = "程序文件|*.hex;*.ihex;*.bin;*.mp";
             if (dialog.ShowDialog() != true)
                 return;
-            bool mp = Path.GetExtension(dialog.FileName) == ".mp";
+            bool mp = Path.GetExtension(dialog.FileName).ToLower() == ".mp";
             if (!mp && !ChipSelected())
                 return;
             SourceFile.Import(dialog.FileName);
@@ -202,7 +209,10 @@ namespace PRIROLOR
 
         private void ModifyDFlash(object sender, RoutedEventArgs e)
         {
-            DFlash.ModifyFixData(DFlashTbx.Text);
+            string errMsg = string.Empty;
+            DFlash.ModifyFixData(DFlashTbx.Text, ref errMsg);
+            if (errMsg != string.Empty)
+                MessageBox.Show(errMsg);
             UpdateCheckSum();
         }
 

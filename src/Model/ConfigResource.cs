@@ -30,7 +30,7 @@ namespace PRIROLOR.Model
         /// </summary>
         public static bool Enable
         {
-            // This is true once any chip resource file has been loaded, even an earlier one.
+            // This is true while the chosen chip's resource file is loaded.
             get { return chipResource != null; }
         }
 
@@ -230,9 +230,9 @@ namespace PRIROLOR.Model
                 string str1 = Encoding.UTF8.GetString(sourceFileBytes);
                 _ = JObject.Parse(str1).TryGetValue("version", out JToken newFileVersion);
 
-                // Both files need a top-level "version" token for this comparison. When the
-                // versions match, the local file is left unchanged.
-                if (localFileVersion.ToString() != newFileVersion.ToString())
+                // The bundled file needs a top-level "version" token; a local file without one is
+                // replaced. When the versions match, the local file is left unchanged.
+                if (localFileVersion?.ToString() != newFileVersion.ToString())
                     WriteBytesToDestinationFile(sourceFileBytes, destinationFilePath);
 
             }
@@ -326,6 +326,9 @@ namespace PRIROLOR.Model
             SelectedChip.chipStr = selectedSeries + selecetedModel;
 
             ChipResourceInfoInitial();
+            // A chip whose file can't be read leaves no chip chosen, and nothing to show.
+            if (chipResource == null)
+                return;
             SelectedChip.package = chipResource.content.spec.package;
             // The division is integer division, so sizes are whole kilobytes rounded down. For
             // example, 131072 gives "128K" and 1536 gives "1K".
@@ -349,7 +352,7 @@ namespace PRIROLOR.Model
                 // Nothing is loaded until a chip string has been set.
                 if(SelectedChip.chipStr == null) return;
                 // The path is ConfigMap\{series}\{model}.json, built from the selected series and
-                // model. On any error, chipResource keeps its previous value.
+                // model. On any error no chip is loaded, not the previous one.
                 string path = string.Format(User.UserDataFileFolder + "\\ConfigMap\\{0}\\{1}.json", series, model);
                 using (StreamReader streamReader = new StreamReader(path))
                 {
@@ -364,6 +367,7 @@ namespace PRIROLOR.Model
             }
             catch (System.Exception ex)
             {
+                chipResource = null;
             }
         }
 

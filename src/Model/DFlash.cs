@@ -39,7 +39,7 @@ namespace PRIROLOR.Model
                 return;
             }
             byte[] bins = null; uint startAddress = 0; uint endAddress = 0; uint EIP = 0; uint chkSum = 0;
-            switch (type)
+            switch (type.ToLower())
             {
                 case ".ihex":
                     Fix.FileContent = strOutput;
@@ -74,6 +74,7 @@ namespace PRIROLOR.Model
                     int length = (int)fs.Length;
                     var br = new System.IO.BinaryReader(fs);
                     var Buffer = br.ReadBytes(length);
+                    br.Close();
                     Fix.FileContent = strOutput;
                     Fix.Bins = Buffer;
                     Fix.StartAddress = 0;
@@ -267,14 +268,15 @@ namespace PRIROLOR.Model
         /// 修改DFlash固定数据区的数据
         /// </summary>
         /// <param name="content"></param>
-        public static void ModifyFixData(string content)
+        public static void ModifyFixData(string content, ref string errstr)
         {
             Fix.FileContent = content;
             byte[] bin = null;
             int usedbytes = 0;
             uint addr = 0, endaddr = 0, eip = 0;
-            string errstr = string.Empty;
-            TransHelper.VHexStrToBins(content, ref addr, ref bin, ref errstr);
+            // Content that doesn't parse is reported and leaves the data as it was.
+            if (!TransHelper.VHexStrToBins(content, ref addr, ref bin, ref errstr))
+                return;
             Fix.StartAddress = 0;
             Fix.Bins = bin;
         }
@@ -283,13 +285,13 @@ namespace PRIROLOR.Model
         /// 修改DFlash 动态数据区的数据
         /// </summary>
         /// <param name="content"></param>
-        public void ModifyDynamicData(string content)
+        public void ModifyDynamicData(string content, ref string errstr)
         {
             Dynamic.FileContent = content;
             byte[] bin = null;
             uint addr = 0, endaddr = 0, eip = 0;
-            string errstr = string.Empty;
-            GetDFlashOfflineData(content, ref bin, ref addr, ref errstr);
+            if (!GetDFlashOfflineData(content, ref bin, ref addr, ref errstr))
+                return;
             Dynamic.Bins = bin;
             Dynamic.StartAddress = addr;
         }
@@ -403,7 +405,7 @@ namespace PRIROLOR.Model
             ulong[] offheadervalue = new ulong[custstructsize];
             for (int i = 0; i < custstructsize; i++)
             {
-                string curline = offheaderlines[i];
+                string curline = offheaderlines[i] ?? string.Empty;
                 curline = curline.Replace(" ", "");
                 curline = curline.Replace("\t", "");
                 if (curline.Contains(";"))
@@ -464,7 +466,7 @@ namespace PRIROLOR.Model
                 errstr += " curidx参数有误！\n";
                 return false;
             }
-            if (ddata.Length % offcustheader.len != 0 || (ddata.Length / offcustheader.len != offcustheader.totalcnt))
+            if (offcustheader.len == 0 || ddata.Length % offcustheader.len != 0 || (ddata.Length / offcustheader.len != offcustheader.totalcnt))
             {
                 errstr += " 数据总长度与数据参数不匹配\n";
                 errstr += " offdatalen :" + ddata.Length + "\n";

@@ -272,11 +272,13 @@ namespace PRIROLOR.Model
         }
         static void GenerateMPKey()
         {
+            // LoadMPFile decrypts every file with this key, whatever its key type, so both
+            // types are encrypted with it.
+            PrivateKey = "XXXXXXXX";
+            PublicKey = "XXXXXXXX";
             if (false == Signature.Enable)
             {
                 KeyType = "0" + "\r\n";
-                PrivateKey = "XXXXXXXX";
-                PublicKey = "XXXXXXXX";
             }
             else
             {

@@ -280,10 +280,13 @@ namespace PRIROLOR.Model
             if (("dflash" == optionName.ToLower()))
             {
                 uint size = 0;
-                // A text other than the four sizes leaves size at 0. For example, "4K" gives
-                // 0x1000 = 4096 bytes.
+                // A text other than the four sizes and ENABLE leaves size at 0. For example, "4K"
+                // gives 0x1000 = 4096 bytes, and ENABLE the chip's whole DFlash.
                 switch (value.ToString().ToLower())
                 {
+                    case "enable":
+                        size = ConfigResource.chipResource.content.info.dromsize;
+                        break;
                     case "0k":
                         size = 0;
                         break;
@@ -378,7 +381,8 @@ namespace PRIROLOR.Model
                     return o.Value[index];
                 }
                 else
-                    return o.Value[0];
+                    // An option the chip doesn't configure has no table and adds no bits.
+                    return 0;
             }
         }
 

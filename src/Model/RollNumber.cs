@@ -324,9 +324,9 @@ namespace PRIROLOR.Model
             ROLL_NUM_CFG.maxRollparity = sortedparity[sortedparity.Length - 1];
             for (int i = 0; i < numfields; i++)
             {
-                // Array.IndexOf returns the first match, so fields sharing a Prior all map to the
-                // lowest original index. With priors {2,0,2} the map is {1,0,0}.
-                ROLL_NUM_CFG.paritymap[i] = (byte)Array.IndexOf(orgOrder, sortedparity[i]);
+                // Fields sharing a Prior keep their own indexes: the search for a repeated value
+                // starts after the index found for it before. With priors {2,0,2} the map is {1,0,2}.
+                ROLL_NUM_CFG.paritymap[i] = (byte)Array.IndexOf(orgOrder, sortedparity[i], i > 0 && sortedparity[i] == sortedparity[i - 1] ? ROLL_NUM_CFG.paritymap[i - 1] + 1 : 0);
             }
 
             // This assignment stores a copy of the struct. The strmap offsets filled in the loop
@@ -349,9 +349,9 @@ namespace PRIROLOR.Model
                     case 2: //ex: ascii-dec,4,10380
                         byteLen[0] = Convert.ToByte(RollNumberFile.Fields[i].RepmapStr.Split(',')[1]);
                         byteLen[1] = 0x00;
-                        // Bytes are turned into text through UTF-8. A byte of 0x80 or above does
-                        // not keep its value, so the final length can differ from the byte count.
-                        remapStr = remapStr + Encoding.UTF8.GetString(byteLen);
+                        // Bytes are turned into text one character a byte (ISO-8859-1), so a byte of
+                        // 0x80 or above keeps its value; the download turns the text back the same way.
+                        remapStr = remapStr + Encoding.GetEncoding("iso-8859-1").GetString(byteLen);
                         break;
                     case 1: //"ascii-alpha"
                     case 3: //"ascii-char"
@@ -364,14 +364,14 @@ namespace PRIROLOR.Model
                         UInt16 headOffset = Convert.ToUInt16((RollNumberFile.Fields[i].RepmapStr.Split(',').Length + 1) * 2);
                         byteLen[0] = (byte)(headOffset & 0xff);
                         byteLen[1] = (byte)((headOffset >> 8) & 0xff);
-                        remapStr = remapStr + Encoding.UTF8.GetString(byteLen);
+                        remapStr = remapStr + Encoding.GetEncoding("iso-8859-1").GetString(byteLen);
                         headOffset = 0;
                         for (int j = 0; j < RollNumberFile.Fields[i].RepmapStr.Split(',').Length; j++)
                         {
                             headOffset = (UInt16)(headOffset + (UInt16)(RollNumberFile.Fields[i].RepmapStr.Split(',')[j].Length) + 2);
                             byteLen[0] = (byte)(headOffset & 0xff);
                             byteLen[1] = (byte)((headOffset >> 8) & 0xff);
-                            remapStr = remapStr + Encoding.UTF8.GetString(byteLen);
+                            remapStr = remapStr + Encoding.GetEncoding("iso-8859-1").GetString(byteLen);
                         }
                         for (int j = 0; j < RollNumberFile.Fields[i].RepmapStr.Split(',').Length; j++)
                         {

@@ -87,7 +87,7 @@ namespace PRIROLOR.Model
             string ext = Path.GetExtension(path);
             FileName = Path.GetFileName(path);
 
-            switch (ext)
+            switch (ext.ToLower())
             {
                 case ".ihex":
                 case ".hex":

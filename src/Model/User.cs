@@ -226,7 +226,7 @@ namespace PRIROLOR.Model
             if (enableOrNot == true)
                 AutoProgrammeSetting = AutoProgrammeSetting | (uint)bitMask;
             else
-                AutoProgrammeSetting = (uint)((AutoProgrammeSetting - bitMask) & AutoProgrammeMask);
+                AutoProgrammeSetting = (uint)((AutoProgrammeSetting & ~bitMask) & AutoProgrammeMask);
         }
         
         /// <summary>
@@ -1106,6 +1106,12 @@ namespace PRIROLOR.Model
             uint post_psrc = interval[2];
             pre.Dromcmdstart = interval[0] * 4 + 10 * 4;
             post.Dromcmdstart = interval[2] * 4 + 10 * 4;
+            // A section that stops early with false ends where it starts, so the roll section
+            // that follows doesn't start at word 0.
+            interval[1] = pre_psrc;
+            interval[3] = post_psrc;
+            pre.Dromcmdend = pre.Dromcmdstart;
+            post.Dromcmdend = post.Dromcmdstart;
             #region DROM 段处理
             uint DromOption = 0x4;
             if (((pre.configworkflg & DromOption) != 0) || ((post.configworkflg & DromOption) != 0))
@@ -1225,7 +1231,7 @@ namespace PRIROLOR.Model
                                        (uint)RWFLG.Read,
                                        (uint)WMODE.Page,
                                         0, 0, readlen);
-                                    postData[post_psrc++] = tempstart;
+                                    postData[post_psrc++] = ConfigResource.chipResource.content.info.DFlashBase + tempstart;
                                     readlen = nbytes - destSatrtAddr;
                                 }
                                 else
@@ -1318,9 +1324,9 @@ namespace PRIROLOR.Model
                         }
                         post_psrc++;
                     }
-                    // The remap string is appended after the struct as UTF-8 bytes. An empty
-                    // string adds no words.
-                    Data = System.Text.Encoding.UTF8.GetBytes(RollNumber.RollNumberRemapStr);
+                    // The remap string is appended after the struct, a byte a character
+                    // (ISO-8859-1), as RollNumber built it. An empty string adds no words.
+                    Data = System.Text.Encoding.GetEncoding("iso-8859-1").GetBytes(RollNumber.RollNumberRemapStr);
 
                     for (int i = 0; i < Data.Length;)
                     {
@@ -1358,7 +1364,7 @@ namespace PRIROLOR.Model
                         pre_psrc++;
 
                     }
-                    Data = System.Text.Encoding.UTF8.GetBytes(RollNumber.RollNumberRemapStr);
+                    Data = System.Text.Encoding.GetEncoding("iso-8859-1").GetBytes(RollNumber.RollNumberRemapStr);
                     for (int i = 0; i < Data.Length;)
                     {
                         preData[pre_psrc] = 0;

@@ -36,8 +36,9 @@ namespace PRIROLOR.Tests
         public void ImagesLoadFromHexIhexAndBin()
         {
             Program.SelectChip("ALMENEXF1021", "E6M6");
-            foreach (string name in new[] { "app.hex", "app.ihex" })
+            foreach (string name in new[] { "app.hex", "app.ihex", "APP.HEX" })
             {
+                SourceFile.BinBytes = null;
                 SourceFile.Import(Program.Write(name, Program.Hex(0x200, Image)));
                 Assert.Equal(Image, SourceFile.BinBytes);
                 Assert.Equal(new[] { 0x200, 0x227 }, new[] { SourceFile.StartAddress, SourceFile.EndAddress });
@@ -113,6 +114,9 @@ namespace PRIROLOR.Tests
         {
             Program.SelectChip("ALMENEXF172", "K6T6");
             Assert.Equal(0x907u, ConfigResource.GetProgramInfo().autoprogitem);
+            // Turning off an item that is off changes nothing.
+            User.ModifyAutoProgramSetting(false, 4);
+            Assert.Equal(0x907u, ConfigResource.GetProgramInfo().autoprogitem);
             User.ModifyAutoProgramSetting(true, 4);
             User.ModifyConfig("EmptyCheck", false);
             Assert.Equal(0xB05u, ConfigResource.GetProgramInfo().autoprogitem);
@@ -148,7 +152,7 @@ namespace PRIROLOR.Tests
             Assert.Equal("BBBB", Encoding.ASCII.GetString(bins, 0x100, 4));
             Assert.Equal(BitConverter.GetBytes(WordSum(DFlash.Dynamic.Bins)).Concat(BitConverter.GetBytes(32)), DFlash.GetDynamicCheckSum());
 
-            DFlash.ModifyFixData("00000000:AA BB CC");
+            DFlash.ModifyFixData("00000000:AA BB CC", ref error);
             Assert.Equal(new byte[] { 0xAA, 0xBB, 0xCC }, DFlash.GetFixBins());
             DFlash.Dynamic.Enable = false;
         }
@@ -180,6 +184,38 @@ namespace PRIROLOR.Tests
         }
 
         [Fact]
+        public void DFlashSectionsOfAPageChipKeepTheirPlace()
+        {
+            Program.SelectChip("ALMENEXF1021", "E6M6");
+            DFlash.Dynamic.Bins = null;
+            DFlash.Dynamic.Enable = false;
+            string error = string.Empty;
+            DFlash.LoadFile(Program.Write("fix.vhex", "00000000:01 02 03 04 05 06 07 08 09 0A 0B 0C 0D 0E 0F 10\r\n00000010:11 12"), ref error);
+            DFlash.Enable = true;
+            ConfigResource.GetProgramInfo();
+            User.PrepareImageCtrlData();
+            // 18 bytes are less than a page: the page is read from the DFlash, then written.
+            uint dflashBase = ConfigResource.chipResource.content.info.DFlashBase;
+            int write = Array.LastIndexOf(User.datapost, dflashBase);
+            Assert.Equal(dflashBase, User.datapost[write - 2]);
+
+            // Dynamic data off a page boundary stops the DFlash section; the sections around it stay.
+            DFlash.Fix.Enable = false;
+            DFlash.Fix.Bins = null;
+            string nl = Environment.NewLine;
+            DFlash.LoadFile(Program.Write("dyn.txt", "0" + nl + "1" + nl + "0x10" + nl + "4" + nl + "0" + nl + "AAAA"), ref error);
+            Assert.Equal(string.Empty, error);
+            DFlash.Enable = false;
+            User.PrepareImageCtrlData();
+            uint[] post = User.datapost;
+            DFlash.Enable = true;
+            User.PrepareImageCtrlData();
+            Assert.Equal(post, User.datapost);
+            DFlash.Dynamic.Bins = null;
+            DFlash.Dynamic.Enable = false;
+        }
+
+        [Fact]
         public void RollNumbersBuildTheControlStructAndTheFile()
         {
             Program.SelectChip("ALMENEXF1021", "E6M6");
@@ -204,6 +240,13 @@ namespace PRIROLOR.Tests
             Assert.Equal(new[] { "rollnumberconfigfile", "APT32F102", "0x0", "1", "2", "00000000{00000000,0}", "rewritable 1", "1000000" }, lines.Take(8));
             Assert.Equal("{1,\t8,\tBit0-7,\t1,\t1,\t0,\t{ascii-dec,8,20000}}", lines[9]);
             Assert.Equal("endofrollnumberconfig", lines[11]);
+
+            // A long replacement list has offsets of 0x80 and more; they reach the image as bytes.
+            RollNumber.RollNumberFile.Fields[1].RepmapStr = string.Join(",", Enumerable.Repeat("x", 64));
+            ConfigResource.GetProgramInfo();
+            User.PrepareImageCtrlData();
+            byte[] image = User.datapre.Concat(User.datapost).SelectMany(BitConverter.GetBytes).ToArray();
+            Assert.Contains("08-00-82-00-03-00-06-00", BitConverter.ToString(image));
             // RollingWindow's check: the length is one byte.
             Assert.False(Validator.IsUnsignedInteger("256", 1));
         }
@@ -254,7 +297,11 @@ namespace PRIROLOR.Tests
             uint[] pre = User.datapre;
             byte[] secure = Encryption.GetSecureBuffer();
             string path = Path.Combine(Program.ConfigHome, "project.mp");
+            // A project with signature checking, as an .mp file that has it brings; this is the
+            // first export of the run.
+            Signature.Enable = true;
             File.WriteAllBytes(path, MassProduction.GetMPFileBytes());
+            Signature.Enable = false;
 
             SourceFile.BinBytes = null;
             User.datapre = null;
@@ -262,6 +309,8 @@ namespace PRIROLOR.Tests
             MassProduction.ChipSeries = null;
             SourceFile.Import(path);
             Assert.True(SourceFile.MPFileEnableFlag);
+            Assert.True(Signature.Enable);
+            Signature.Enable = false;
             Assert.Equal(Image, SourceFile.BinBytes);
             Assert.Equal(0x100, SourceFile.StartAddress);
             Assert.Equal(pre, User.datapre);

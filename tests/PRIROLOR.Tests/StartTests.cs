@@ -64,6 +64,22 @@ namespace PRIROLOR.Tests
             var user = Option.GetUserOptions("ALMENEXF172");
             Assert.Equal(new[] { "4K", "2K", "1K", "0K" }, user.First(x => x.GetItemName == "DFlash").GetOptions);
             Assert.Equal(new[] { "DISABLE", "PA0.0", "PC0.1" }, user.First(x => x.GetItemName == "ResetPin").GetOptions);
+
+            // A chip whose file can't be read is not shown with the last chip's spec.
+            string file = DataFile("\\ConfigMap\\ALMENEXF1022\\F8U6.json");
+            File.Move(file, file + ".off");
+            try
+            {
+                package = null;
+                ConfigResource.GetChipResource("ALMENEXF1022", "F8U6", ref package, ref promSize, ref dromSize, ref vol);
+                Assert.False(ConfigResource.Enable);
+                Assert.Null(package);
+            }
+            finally
+            {
+                File.Move(file + ".off", file);
+            }
+            ConfigResource.GetChipResource("ALMENEXF172", "K4T6", ref package, ref promSize, ref dromSize, ref vol);
         }
 
         [Fact]

@@ -86,8 +86,9 @@ namespace PRIROLOR.Model
         }
 
         /// <summary>
-        /// Polls every 20 ms. When ParseData marks the shared receiveData as finished, this moves
-        /// it into the request queue and starts a fresh record. The loop never exits.
+        /// Polls every 20 ms. When receiveData is marked finished, this moves it into the request
+        /// queue and starts a fresh record. ParseData queues each command-state reply itself, as a
+        /// record of its own, so none waits here to be overwritten. The loop never exits.
         /// </summary>
         private void JudgeCompleteBGW_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -212,8 +213,8 @@ namespace PRIROLOR.Model
         }
 
         /// <summary>
-        /// Pulls at most one frame off the front of the receive cache per call. Leftover bytes wait
-        /// until more data arrives through ReceiveData.
+        /// Pulls at most one frame, or the bytes before one, off the front of the receive cache per
+        /// call. ReceiveData calls it until it takes nothing more.
         /// </summary>
         private void UnpackCacheBuffer(ref List<byte> buffer)
         {
@@ -254,16 +255,21 @@ namespace PRIROLOR.Model
                 return;
             //检查数据帧尾
             byte[] tailer = new byte[2] { buffer[dataLength + 6], buffer[dataLength + 7] };
-            // A bad trailer or a bad checksum returns without removing anything. The same bytes
-            // are examined again on every later call, so the buffer does not advance past this
-            // frame.
+            // A bad trailer or a bad checksum is a false start too: its first byte is dropped, so
+            // the search moves past this frame.
             if (0x0D != tailer[0] || 0x0A != tailer[1])
+            {
+                buffer.RemoveAt(0);
                 return;
+            }
 
             //检查校验位
             int checksum = TransHelper.CalcCheckSum(buffer, (ushort)(dataLength + 8));
             if (checksum != buffer[dataLength + 8])
+            {
+                buffer.RemoveAt(0);
                 return;
+            }
 
             //提取数据内容
             byte[] data = new byte[dataLength];
@@ -423,7 +429,13 @@ namespace PRIROLOR.Model
             //将接收到的数据添加到缓冲 cachaBuffer 中
             Monitor.Enter(bufferLock);
             cacheBuffer.AddRange(data);
-            UnpackCacheBuffer(ref cacheBuffer);
+            // One read may hold several frames, or bytes before a frame: all are taken now.
+            int count;
+            do
+            {
+                count = cacheBuffer.Count;
+                UnpackCacheBuffer(ref cacheBuffer);
+            } while (cacheBuffer.Count != count);
             Monitor.Exit(bufferLock);
         }
         private object dataLock = new object();
@@ -477,6 +489,9 @@ namespace PRIROLOR.Model
                             receiveData.CMDType = type;
                             receiveData.CMDID = id;
                             TransHelper.GetTimeCost(data, ref receiveData.TimeCost);
+                            // A copy of its own: the next frame may change receiveData during the
+                            // awaits below, which run outside the lock.
+                            StructReceiveData reply = receiveData;
                             //委托进度条的更新函数
                             IProgress<ProgressStatusStruct> progress = new Progress<ProgressStatusStruct>(status =>
                             {
@@ -498,7 +513,9 @@ namespace PRIROLOR.Model
                                     description = CMDSet.GetInstance().GetOperation(type, id),
                                     progress = (progressStatus.progress).ToString()
                                 };
-                                await Task.Run(() => ReportStatus(progress));
+                                // The static status may be the next frame's by the time the task runs.
+                                ProgressStatusStruct report = status;
+                                await Task.Run(() => progress.Report(report));
                                 // Once the accumulated fraction reaches 1, the sequence is
                                 // considered complete, and the counters reset for the next run.
                                 if (progressStatus.progress >= 1)
@@ -517,13 +534,16 @@ namespace PRIROLOR.Model
                                     description = CMDSet.GetInstance().GetOperation(type, id),
                                     progress = (data[0] == 0x33 ? "成功" : "失败")
                                 };
-                                await Task.Run(() => ReportStatus(progress));
+                                ProgressStatusStruct report = status;
+                                await Task.Run(() => progress.Report(report));
                             }
 
-                            // Setting Finish hands the record to JudgeCompleteBGW. Only a 0x33
-                            // result is ever queued, so failed commands are never matched by the
-                            // send loops and end in their timeout.
-                            receiveData.Finish = (data[0] == 0x33 ? true : false);
+                            // A finished reply goes to the request queue here. Only a 0x33 result
+                            // is ever queued, so failed commands are never matched by the send
+                            // loops and end in their timeout.
+                            reply.Finish = (data[0] == 0x33 ? true : false);
+                            if (reply.Finish)
+                                requestDataQueue.Append(reply);
 
                             break;
                         case (byte)RequestCmdID.REQ_LOG:
@@ -828,7 +848,8 @@ namespace PRIROLOR.Model
             object[] errors = new object[3];
             StructReceiveData data = new StructReceiveData();
             // This is a busy poll with no sleep. A reply counts only when it is finished and its
-            // type and id match the command just sent, and only then is it dequeued.
+            // type and id match the command just sent, and only then is it dequeued; a finished
+            // reply to another command at the front is dropped.
             for (int i = 0; watcher.ElapsedMilliseconds < timeOut; ++i)
             {
                 data = requestDataQueue.GetFirstOrDefault();
@@ -842,13 +863,16 @@ namespace PRIROLOR.Model
                     requestDataQueue.DequeueFirstOrDefault();
                     return errors;
                 }
+                // A finished reply to another command is stale: it is dropped, so the reply
+                // behind it is seen.
+                else if (data.Finish)
+                    requestDataQueue.DequeueFirstOrDefault();
             }
             errors[0] = data.Finish;
             data.Tag = CMDSet.GetInstance().GetOperation(cmdtype, cmdid);
             errors[1] = data.Tag;
-            // The elapsed milliseconds are formatted as a plain number between fixed "0" and "000"
-            // parts. For example, 1500 ms shows as "0.1500,000s".
-            errors[2] = string.Format("操作超时: {0}.{1:D3},{2}s", "0", watcher.ElapsedMilliseconds, "000");
+            // The elapsed time in seconds, as the package senders show it: 1500 ms is "1.500,000s".
+            errors[2] = string.Format("操作超时: {0}", TransHelper.GetTimeCostString(watcher.ElapsedMilliseconds));
             return errors;
 
         }
@@ -924,6 +948,8 @@ namespace PRIROLOR.Model
                         watcher.Restart();
                         break;                        
                     }
+                    else if (data.Finish)
+                        requestDataQueue.DequeueFirstOrDefault();
                 }
             }
 
@@ -1018,6 +1044,8 @@ namespace PRIROLOR.Model
                         watcher.Restart();
                         break;
                     }
+                    else if (data.Finish)
+                        requestDataQueue.DequeueFirstOrDefault();
                 }
             }
 
@@ -1138,6 +1166,8 @@ namespace PRIROLOR.Model
                         watcher.Restart();
                         break;
                     }
+                    else if (data.Finish)
+                        requestDataQueue.DequeueFirstOrDefault();
                 }
             }
             return errors;

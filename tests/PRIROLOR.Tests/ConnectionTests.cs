@@ -1,5 +1,9 @@
 using PRIROLOR.Model;
 using PRIROLOR.Stubs;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace PRIROLOR.Tests
@@ -39,6 +43,43 @@ namespace PRIROLOR.Tests
             writer.Result = 0x44;
             Writer.GetInstance().SendCmd("CheckUSBConnect");
             Assert.True(Program.Logged("检查USB连接 失败"));
+        }
+
+        /// <summary>
+        /// A REQ_CMDSTATE frame with result 0x33 for the command of that type and id.
+        /// </summary>
+        private static byte[] State(byte type, byte id)
+        {
+            List<byte> frame = new List<byte> { 0xFD, 0xEE, 0xFA, 0x06, 0, 16, 0x33, type, id };
+            frame.AddRange(new byte[13]);
+            frame.AddRange(new byte[] { 0x0D, 0x0A });
+            frame.Add((byte)frame.Sum(x => x));
+            return frame.ToArray();
+        }
+
+        [Fact]
+        public void EveryFrameOfAReadReachesItsCommand()
+        {
+            Program.SelectChip("ALMENEXF172", "K6T6");
+            WriterStandIn writer = Program.Connect();
+            CMDSet.OperateChip("Program");
+            writer.Silent = true;
+            Task erase = Task.Run(() => CMDSet.OperateChip("Erase"));
+            Assert.True(SpinWait.SpinUntil(() => writer.Received(0xB0, 11).Count > 0, 2000));
+            // One read: two frames spoilt by line noise (checksum, trailer), then the erase's and
+            // the program's states.
+            byte[] noise = State(0xB0, 11), tail = State(0xB0, 11);
+            noise[noise.Length - 1]++;
+            tail[tail.Length - 2] = 0;
+            Writer.GetInstance().ReceiveData(noise.Concat(tail).Concat(State(0xB0, 11)).Concat(State(0xB0, 12)).ToArray());
+            erase.Wait();
+            Assert.True(Program.Logged("芯片擦除 成功"));
+
+            // The program's state is left at the front of the queue; the DFlash read's replies behind it count.
+            writer.Silent = false;
+            CMDSet.ReadDFlash();
+            Assert.Equal(4096, DFlash.DFlashReadBack.Count);
+            Assert.DoesNotContain(Program.Log, x => x.Contains("超时"));
         }
     }
 }

@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
@@ -28,7 +29,7 @@ namespace PRIROLOR
             string filepath = txb.Text;
             
             // This runs on every text change, so it stays silent until the box names an existing
-            // file with a lowercase .hex extension.
+            // file with a lowercase .hex extension and a hex version in its name.
             if(!File.Exists(filepath))
             {
                 return;
@@ -40,7 +41,10 @@ namespace PRIROLOR
             string strFirmwareName = Path.GetFileNameWithoutExtension(filepath);
             // The file name minus "app" is read as a hex version, so app1A3.hex gives 0x1A3 = 419.
             // An equal or older version asks first, and No leaves the stored firmware unchanged.
-            if (WriterFW.FirmwareVersion >= Convert.ToUInt32(strFirmwareName.Replace("app",""), 16))
+            uint version;
+            if (!uint.TryParse(strFirmwareName.Replace("app", ""), NumberStyles.HexNumber, null, out version))
+                return;
+            if (WriterFW.FirmwareVersion >= version)
             {
 
                 var result = MessageBox.Show("所选固件低于烧录器当前版本,是否强制更新？\n",
@@ -52,7 +56,7 @@ namespace PRIROLOR
                 }
             }
             // Reached only for a newer version or a confirmed overwrite.
-            WriterFW.FirmwareVersionToUpdate = Convert.ToUInt32(strFirmwareName.Replace("app", ""), 16);
+            WriterFW.FirmwareVersionToUpdate = version;
             string str = string.Empty;
             FileIO.ReadFileContent(filepath, ref str);
             int numBytesPerLine = 131072;
@@ -65,11 +69,15 @@ namespace PRIROLOR
             uint binaryFileLength = 0;
             int invalidRecCount = 0;
             
-            TransHelper.IHexStrToBins(str, numBytesPerLine, startAddress, ref binbytes,
-                ref dataStartAddress, ref dataEndAddress, ref binaryFileLength, ref checkSum,ref invalidRecCount,ref error);
+            if (!TransHelper.IHexStrToBins(str, numBytesPerLine, startAddress, ref binbytes,
+                ref dataStartAddress, ref dataEndAddress, ref binaryFileLength, ref checkSum,ref invalidRecCount,ref error))
+            {
+                MessageBox.Show("固件文件格式有误\n" + error);
+                return;
+            }
 
             // The parsed image, its address range and its checksum replace the stored firmware
-            // values only here, after parsing.
+            // values only here, after a successful parse.
             WriterFW.StartAddress = dataStartAddress;
             WriterFW.EndAddress = dataEndAddress;
             WriterFW.CheckSum = checkSum;

@@ -39,11 +39,16 @@ namespace PRIROLOR
                 content = File.ReadAllText(op.FileName);
                 RNFileContentRTbx.Document.Blocks.Clear();
                 RNFileContentRTbx.AppendText(content);
-                // The preview uses ReadAllText's default decoding, while parsing re-reads the file
-                // with Encoding.Default, the system ANSI code page.
-                string[] sArry = File.ReadAllLines(op.FileName, Encoding.Default);
+                // The preview and the parse read the file the same way (UTF-8, as exported).
+                string[] sArry = File.ReadAllLines(op.FileName);
                 string errmsg = string.Empty;
                 CheckRollNumberFileContentFormat(sArry, ref errmsg);
+                // A file with format errors is reported and not taken.
+                if (errmsg != string.Empty)
+                {
+                    MessageBox.Show(errmsg);
+                    return;
+                }
                 UpdateUIConfigParameters(sArry);
             }
 
@@ -78,6 +83,11 @@ namespace PRIROLOR
         /// </summary>
         private void CheckRollNumberFileContentFormat(string[] lines, ref string errMsg)
         {
+            if (lines.Length < 9)
+            {
+                errMsg = "滚码文件行数不足" + "\r\n";
+                return;
+            }
             string chipstr = lines[1].Trim().ToUpper();
             errMsg = string.Empty;
             // The chip is compared after upper-casing the line, so letter case in the file does
@@ -90,7 +100,8 @@ namespace PRIROLOR
 
 
             if (!Validator.IsUnsignedInteger(lines[4], 1)) errMsg += "第5行:域个数设置错误" + "\r\n";
-            int fieldcount = Convert.ToInt32(lines[4].Trim());
+            // A count that is not a number was reported above and counts as 0 here.
+            int.TryParse(lines[4].Trim(), out int fieldcount);
             // At most 16 field lines may follow the column-title row.
             if (fieldcount > 16) errMsg += "第5行:域个数设定值超过了允许的最大值(最大值为16)" + "\r\n";
 
@@ -109,9 +120,10 @@ namespace PRIROLOR
             for (int i = 9; i < 9 + fieldcount; i++)
             {
                 // The whole line must match: braces around a name, a 1–3 digit width, BitN or
-                // BitN-M, two flag columns, a 1–2 digit priority and a braced repmap string, all
-                // comma-separated.
-                if (!Regex.IsMatch(lines[i], @"^{(\w*),(\d{1,3}),((Bit(\d{1,3}))|(Bit(\d{1,3})-(\d{1,3}))),[0,1],[0,1],(\d{1,2}),{(.*?[^{}])}}$")) errMsg += string.Format("第{0}行:滚码配置行格式错误\r\n", i + 1);
+                // BitN-M, two flag columns, a 1–2 digit priority and a braced repmap string,
+                // separated by a comma and a tab, as exported and as UpdateUIConfigParameters
+                // splits them. A missing line is an error too.
+                if (i >= lines.Length || !Regex.IsMatch(lines[i], @"^{(\w*),\t(\d{1,3}),\t((Bit(\d{1,3}))|(Bit(\d{1,3})-(\d{1,3}))),\t[0,1],\t[0,1],\t(\d{1,2}),\t{(.*?[^{}])}}$")) errMsg += string.Format("第{0}行:滚码配置行格式错误\r\n", i + 1);
             }
         }
         private void UpdateUIConfigParameters(string[] lines)

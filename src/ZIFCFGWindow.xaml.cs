@@ -119,25 +119,25 @@ namespace PRIROLOR
                 this.VDDCbx.ItemsSource = ports;
                 this.VDDCbx.DisplayMemberPath = "PortNo";
                 this.VDDCbx.SelectedValuePath = "Value";
-                // The custom list starts at Value "3", so a stored pin value maps to list index
-                // value - 3. For example, stored VDD 5 gives index 2, shown as pin "6".
-                this.VDDCbx.SelectedIndex = Convert.ToInt32((WriterProgramIO.pioIndex.VDD) - 3U);
+                // A stored pin is selected by its Value, so stored VDD 5 shows as pin "6"; a pin
+                // the custom list doesn't hold leaves its box empty.
+                this.VDDCbx.SelectedValue = WriterProgramIO.pioIndex.VDD.ToString();
                 this.SWDCbx.ItemsSource = ports;
                 this.SWDCbx.DisplayMemberPath = "PortNo";
                 this.SWDCbx.SelectedValuePath = "Value";
-                this.SWDCbx.SelectedIndex = Convert.ToInt32((WriterProgramIO.pioIndex.SWD) - 3U);
+                this.SWDCbx.SelectedValue = WriterProgramIO.pioIndex.SWD.ToString();
                 this.GNDCbx.ItemsSource = ports;
                 this.GNDCbx.DisplayMemberPath = "PortNo";
                 this.GNDCbx.SelectedValuePath = "Value";
-                this.GNDCbx.SelectedIndex = Convert.ToInt32((WriterProgramIO.pioIndex.GND) - 3U);
+                this.GNDCbx.SelectedValue = WriterProgramIO.pioIndex.GND.ToString();
                 this.SCKCbx.ItemsSource = ports;
                 this.SCKCbx.DisplayMemberPath = "PortNo";
                 this.SCKCbx.SelectedValuePath = "Value";
-                this.SCKCbx.SelectedIndex = Convert.ToInt32((WriterProgramIO.pioIndex.SCLK) - 3U);
+                this.SCKCbx.SelectedValue = WriterProgramIO.pioIndex.SCLK.ToString();
                 this.RSTCbx.ItemsSource = ports;
                 this.RSTCbx.DisplayMemberPath = "PortNo";
                 this.RSTCbx.SelectedValuePath = "Value";
-                this.RSTCbx.SelectedIndex = Convert.ToInt32((WriterProgramIO.pioIndex.RST) - 3U);
+                this.RSTCbx.SelectedValue = WriterProgramIO.pioIndex.RST.ToString();
                 this.PinEnableChkBx.IsChecked = false;
             }
 
@@ -480,20 +480,22 @@ namespace PRIROLOR
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// Rebuilds the full 28-pin list, then removes the item selected in each of the five boxes,
-        /// so the opened box is given only pins not already taken. This includes the opened box's
-        /// own current selection.
+        /// Rebuilds the custom pin list (the boxes open only in the custom layout), then removes
+        /// the pin selected in each of the other four boxes, compared by Value, so the opened box
+        /// is given only pins not already taken. The opened box keeps its own selection.
         /// </summary>
         private void PortsDropDownOpened(object sender, EventArgs e)
         {
-            this.InitialPorts(ref ports, "default");
-            ports.Remove((ZIFCFGWindow.ZIFPortInfo)this.VDDCbx.SelectedItem);
-            ports.Remove((ZIFCFGWindow.ZIFPortInfo)this.SWDCbx.SelectedItem);
-            ports.Remove((ZIFCFGWindow.ZIFPortInfo)this.GNDCbx.SelectedItem);
-            ports.Remove((ZIFCFGWindow.ZIFPortInfo)this.SCKCbx.SelectedItem);
-            ports.Remove((ZIFCFGWindow.ZIFPortInfo)this.RSTCbx.SelectedItem);
+            object selected = ((System.Windows.Controls.ComboBox)sender).SelectedValue;
+            this.InitialPorts(ref ports, "custom");
+            ports.RemoveAll(x => sender != this.VDDCbx && x.Value == (this.VDDCbx.SelectedItem as ZIFCFGWindow.ZIFPortInfo)?.Value);
+            ports.RemoveAll(x => sender != this.SWDCbx && x.Value == (this.SWDCbx.SelectedItem as ZIFCFGWindow.ZIFPortInfo)?.Value);
+            ports.RemoveAll(x => sender != this.GNDCbx && x.Value == (this.GNDCbx.SelectedItem as ZIFCFGWindow.ZIFPortInfo)?.Value);
+            ports.RemoveAll(x => sender != this.SCKCbx && x.Value == (this.SCKCbx.SelectedItem as ZIFCFGWindow.ZIFPortInfo)?.Value);
+            ports.RemoveAll(x => sender != this.RSTCbx && x.Value == (this.RSTCbx.SelectedItem as ZIFCFGWindow.ZIFPortInfo)?.Value);
             this.Options = new ObservableCollection<ZIFCFGWindow.ZIFPortInfo>((IEnumerable<ZIFCFGWindow.ZIFPortInfo>)ports);
             ((System.Windows.Controls.ComboBox)sender).ItemsSource = this.Options;
+            ((System.Windows.Controls.ComboBox)sender).SelectedValue = selected;
         }
 
         /// <summary>

@@ -117,11 +117,8 @@ namespace PRIROLOR.Util
                 dwRecordLen = Convert.ToByte(texts1[1], 16);
                 byRecordType = Convert.ToByte(texts1[3], 16);
                 //校验和: 记录的全部字节(长度,地址,类型,数据,校验)之和为0; 校验字节是最后一个捕获组
-                byte recordSum = 0;
-                string recordBytes = texts1[1] + texts1[2] + texts1[3] + texts1[4] + texts1[texts1.Length - 2];
-                for (int k = 0; k < recordBytes.Length; k += 2)
-                    recordSum += Convert.ToByte(recordBytes.Substring(k, 2), 16);
-                if (recordSum != 0)
+                byte[] recordBytes = StrToHexByte(texts1[1] + texts1[2] + texts1[3] + texts1[4] + texts1[texts1.Length - 2]);
+                if (CalcCheckSum(recordBytes.ToList(), (ushort)recordBytes.Length) != 0)
                 {
                     errcode = 15;
                     return false;

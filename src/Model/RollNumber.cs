@@ -279,6 +279,12 @@ namespace PRIROLOR.Model
 
         public static string RollNumberRemapStr { get; set; }
 
+        /// <summary>
+        /// The remap text holds one character a byte (ISO-8859-1), so offsets of 0x80 and above
+        /// keep their value; the download turns it back into bytes with the same encoding.
+        /// </summary>
+        public static readonly Encoding RemapEncoding = Encoding.GetEncoding("iso-8859-1");
+
         public static void GenerateRollCtrlStruct()
         {
             ROLL_NUM_TYP ROLL_NUM_CFG = new ROLL_NUM_TYP();
@@ -349,9 +355,7 @@ namespace PRIROLOR.Model
                     case 2: //ex: ascii-dec,4,10380
                         byteLen[0] = Convert.ToByte(RollNumberFile.Fields[i].RepmapStr.Split(',')[1]);
                         byteLen[1] = 0x00;
-                        // Bytes are turned into text one character a byte (ISO-8859-1), so a byte of
-                        // 0x80 or above keeps its value; the download turns the text back the same way.
-                        remapStr = remapStr + Encoding.GetEncoding("iso-8859-1").GetString(byteLen);
+                        remapStr = remapStr + RemapEncoding.GetString(byteLen);
                         break;
                     case 1: //"ascii-alpha"
                     case 3: //"ascii-char"
@@ -364,14 +368,14 @@ namespace PRIROLOR.Model
                         UInt16 headOffset = Convert.ToUInt16((RollNumberFile.Fields[i].RepmapStr.Split(',').Length + 1) * 2);
                         byteLen[0] = (byte)(headOffset & 0xff);
                         byteLen[1] = (byte)((headOffset >> 8) & 0xff);
-                        remapStr = remapStr + Encoding.GetEncoding("iso-8859-1").GetString(byteLen);
+                        remapStr = remapStr + RemapEncoding.GetString(byteLen);
                         headOffset = 0;
                         for (int j = 0; j < RollNumberFile.Fields[i].RepmapStr.Split(',').Length; j++)
                         {
                             headOffset = (UInt16)(headOffset + (UInt16)(RollNumberFile.Fields[i].RepmapStr.Split(',')[j].Length) + 2);
                             byteLen[0] = (byte)(headOffset & 0xff);
                             byteLen[1] = (byte)((headOffset >> 8) & 0xff);
-                            remapStr = remapStr + Encoding.GetEncoding("iso-8859-1").GetString(byteLen);
+                            remapStr = remapStr + RemapEncoding.GetString(byteLen);
                         }
                         for (int j = 0; j < RollNumberFile.Fields[i].RepmapStr.Split(',').Length; j++)
                         {

@@ -1324,9 +1324,9 @@ namespace PRIROLOR.Model
                         }
                         post_psrc++;
                     }
-                    // The remap string is appended after the struct, a byte a character
-                    // (ISO-8859-1), as RollNumber built it. An empty string adds no words.
-                    Data = System.Text.Encoding.GetEncoding("iso-8859-1").GetBytes(RollNumber.RollNumberRemapStr);
+                    // The remap string is appended after the struct, a byte a character, in the
+                    // encoding RollNumber built it with. An empty string adds no words.
+                    Data = RollNumber.RemapEncoding.GetBytes(RollNumber.RollNumberRemapStr);
 
                     for (int i = 0; i < Data.Length;)
                     {
@@ -1364,7 +1364,7 @@ namespace PRIROLOR.Model
                         pre_psrc++;
 
                     }
-                    Data = System.Text.Encoding.GetEncoding("iso-8859-1").GetBytes(RollNumber.RollNumberRemapStr);
+                    Data = RollNumber.RemapEncoding.GetBytes(RollNumber.RollNumberRemapStr);
                     for (int i = 0; i < Data.Length;)
                     {
                         preData[pre_psrc] = 0;

@@ -403,37 +403,37 @@ namespace PRIROLOR.Model
                 }
             }
 
-            // Indices 0 and 9 both hold promstart.
-            ProgramConfigInfo.hexinfo[0] = datainfo.promstart;
-            ProgramConfigInfo.hexinfo[3] = datainfo.prompagesize;
-            ProgramConfigInfo.hexinfo[5] = datainfo.chipid;
-            ProgramConfigInfo.hexinfo[4] = datainfo.prompading;
-            ProgramConfigInfo.hexinfo[10] = datainfo.ifxrompagesize;
-            ProgramConfigInfo.hexinfo[13] = datainfo.dromstart;
-            ProgramConfigInfo.hexinfo[14] = datainfo.dromsize;
-            ProgramConfigInfo.hexinfo[15] = datainfo.drompagesize;
-            ProgramConfigInfo.hexinfo[1] = (UInt32)SourceFile.StartAddress;
+            // HEX_ROM_START and HEX_FLASH_START both hold promstart.
+            ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_ROM_START] = datainfo.promstart;
+            ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_PAGE_SIZE] = datainfo.prompagesize;
+            ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_CHIPID] = datainfo.chipid;
+            ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_PADDING] = datainfo.prompading;
+            ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_IFX_PAGESIZE] = datainfo.ifxrompagesize;
+            ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_DFLASH_BASE] = datainfo.dromstart;
+            ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_DFLASH_ROMSIZE] = datainfo.dromsize;
+            ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_DFLASH_PAGESIZE] = datainfo.drompagesize;
+            ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_START_ADDR] = (UInt32)SourceFile.StartAddress;
             // The stored end is exclusive. For example, an EndAddress of 0x7FFF gives 0x8000.
-            ProgramConfigInfo.hexinfo[2] = (UInt32)(SourceFile.EndAddress + 1);
-            ProgramConfigInfo.hexinfo[6] = (UInt32)SourceFile.CheckSumVerify;
-            ProgramConfigInfo.hexinfo[9] = datainfo.promstart;
-            ProgramConfigInfo.hexinfo[8] = datainfo.promsize;
-            ProgramConfigInfo.hexinfo[22] = User.TotalCheckSum;
+            ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_STOP_ADDR] = (UInt32)(SourceFile.EndAddress + 1);
+            ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_VERIFY] = (UInt32)SourceFile.CheckSumVerify;
+            ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_FLASH_START] = datainfo.promstart;
+            ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_FLASH_SIZE] = datainfo.promsize;
+            ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_CheckSumDisplay] = User.TotalCheckSum;
 
             if (RollNumber.Enable)
             {
                 // A Rewritable value of "1" selects 0x35. Any other value stores -0x36
                 // reinterpreted as a UInt32.
-                ProgramConfigInfo.hexinfo[18] = "1" == RollNumber.RollNumberFile.Rewritable ? 0x35u : unchecked((UInt32)(-0x36));
+                ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_ROLL_CHG_ABLE] = "1" == RollNumber.RollNumberFile.Rewritable ? 0x35u : unchecked((UInt32)(-0x36));
             }
             else
             {
-                ProgramConfigInfo.hexinfo[18] = 0x35u;
+                ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_ROLL_CHG_ABLE] = 0x35u;
             }
             // This line runs only when MP file mode is off, because of the early return above, so
             // it always stores 0x47.
-            ProgramConfigInfo.hexinfo[19] = (UInt32)(SourceFile.MPFileEnableFlag ? 0 : 0x47);
-            ProgramConfigInfo.hexinfo[21] = (UInt32)(Signature.Enable ? 0x33 : 0x0);
+            ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_FILETYPE] = (UInt32)(SourceFile.MPFileEnableFlag ? 0 : 0x47);
+            ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_SIGNATURE_EN] = (UInt32)(Signature.Enable ? 0x33 : 0x0);
 
             // PIO bytes fill custinfo from index 0. They must end before index 24, where the port
             // mode is stored.
@@ -441,73 +441,73 @@ namespace PRIROLOR.Model
             {
                 ProgramConfigInfo.custinfo[i] = WriterProgramIO.GetPIOConfig()[i];
             }
-            ProgramConfigInfo.custinfo[24] = WriterProgramIO.GetPortMode();
-            ProgramConfigInfo.custinfo[25] = WriterProgramIO.VDDSource;
-            ProgramConfigInfo.custinfo[26] = 0;
-            ProgramConfigInfo.custinfo[27] = (byte)(User.SkipIDCheck?1u:0);
-            ProgramConfigInfo.custinfo[28] = (byte)(User.ResetAfterWrite?1u:0);
+            ProgramConfigInfo.custinfo[(int)OffsetAddress.CUST_PARM_ADDR.CUST_IOMUX_PORT] = WriterProgramIO.GetPortMode();
+            ProgramConfigInfo.custinfo[(int)OffsetAddress.CUST_PARM_ADDR.CUST_IOMUX_VDDSRC] = WriterProgramIO.VDDSource;
+            ProgramConfigInfo.custinfo[(int)OffsetAddress.CUST_PARM_ADDR.CUST_INPUT_BAPASS] = 0;
+            ProgramConfigInfo.custinfo[(int)OffsetAddress.CUST_PARM_ADDR.CUST_SKIP_IDCHK] = (byte)(User.SkipIDCheck?1u:0);
+            ProgramConfigInfo.custinfo[(int)OffsetAddress.CUST_PARM_ADDR.CUST_RST_AFTER_PRG] = (byte)(User.ResetAfterWrite?1u:0);
 
             // Each delay is stored low byte first, and only its lower 16 bits are kept. For
             // example, 0x1234 gives 0x34 then 0x12.
-            ProgramConfigInfo.custinfo[32] = (byte)(User.EnterModeDelay[0] & 0xFF);
-            ProgramConfigInfo.custinfo[33] = (byte)((User.EnterModeDelay[0] & 0xFF00) >> 8);
+            ProgramConfigInfo.custinfo[(int)OffsetAddress.CUST_PARM_ADDR.CUST_PWRUP_STABLE_DLY0] = (byte)(User.EnterModeDelay[0] & 0xFF);
+            ProgramConfigInfo.custinfo[(int)OffsetAddress.CUST_PARM_ADDR.CUST_PWRUP_STABLE_DLY1] = (byte)((User.EnterModeDelay[0] & 0xFF00) >> 8);
 
-            ProgramConfigInfo.custinfo[34] = (byte)(User.EnterModeDelay[1] & 0xFF);
-            ProgramConfigInfo.custinfo[35] = (byte)((User.EnterModeDelay[1] & 0xFF00) >> 8);
+            ProgramConfigInfo.custinfo[(int)OffsetAddress.CUST_PARM_ADDR.CUST_PWRUP_STABLE_DLY2] = (byte)(User.EnterModeDelay[1] & 0xFF);
+            ProgramConfigInfo.custinfo[(int)OffsetAddress.CUST_PARM_ADDR.CUST_PWRUP_STABLE_DLY3] = (byte)((User.EnterModeDelay[1] & 0xFF00) >> 8);
 
-            ProgramConfigInfo.custinfo[36] = (byte)(User.EnterModeDelay[2] & 0xFF);
-            ProgramConfigInfo.custinfo[37] = (byte)((User.EnterModeDelay[2] & 0xFF00) >> 8);
+            ProgramConfigInfo.custinfo[(int)OffsetAddress.CUST_PARM_ADDR.CUST_PWRUP_STABLE_DLY4] = (byte)(User.EnterModeDelay[2] & 0xFF);
+            ProgramConfigInfo.custinfo[(int)OffsetAddress.CUST_PARM_ADDR.CUST_PWRUP_STABLE_DLY5] = (byte)((User.EnterModeDelay[2] & 0xFF00) >> 8);
 
-            ProgramConfigInfo.custinfo[38] = (byte)(User.EnterModeDelay[3] & 0xFF);
-            ProgramConfigInfo.custinfo[39] = (byte)((User.EnterModeDelay[3] & 0xFF00) >> 8);
+            ProgramConfigInfo.custinfo[(int)OffsetAddress.CUST_PARM_ADDR.CUST_PWRUP_STABLE_DLY6] = (byte)(User.EnterModeDelay[3] & 0xFF);
+            ProgramConfigInfo.custinfo[(int)OffsetAddress.CUST_PARM_ADDR.CUST_PWRUP_STABLE_DLY7] = (byte)((User.EnterModeDelay[3] & 0xFF00) >> 8);
 
-            ProgramConfigInfo.custinfo[40] = (byte)(User.ErrorChipCheckEnable ? 1u : 0);
+            ProgramConfigInfo.custinfo[(int)OffsetAddress.CUST_PARM_ADDR.CUST_ERROR_CHIPCHECK_SW] = (byte)(User.ErrorChipCheckEnable ? 1u : 0);
 
-            ProgramConfigInfo.EFPIinfo[6] = User.GetVryCmd();
-            ProgramConfigInfo.EFPIinfo[0] = User.WriterMode;
-            ProgramConfigInfo.EFPIinfo[1] = User.PROMSource;
-            ProgramConfigInfo.EFPIinfo[2] = User.DROMSource;
-            ProgramConfigInfo.EFPIinfo[3] = User.FROMSource;
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.PROM_VRF_CMD] = User.GetVryCmd();
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.PRG_MODE] = User.WriterMode;
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.PROM_DSRC] = User.PROMSource;
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.DROM_DSRC] = User.DROMSource;
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.FROM_DSRC] = User.FROMSource;
 
             // The built-in encrypt option value 0xFF selects the chip's prom_puid. Any other value
             // stores 0x05.
             if (0xFF == Option.GetSelectedValue("Build-In Encrypt"))
-                ProgramConfigInfo.EFPIinfo[4] = (byte)datainfo.prom_puid;
+                ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.PROM_P_UID] = (byte)datainfo.prom_puid;
             else
-                ProgramConfigInfo.EFPIinfo[4] = (byte)0x05;
-            ProgramConfigInfo.EFPIinfo[5] = (byte)datainfo.prom_euid;
-            ProgramConfigInfo.EFPIinfo[7] = (byte)datainfo.prom_ruid;
+                ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.PROM_P_UID] = (byte)0x05;
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.PROM_E_UID] = (byte)datainfo.prom_euid;
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.PROM_R_UID] = (byte)datainfo.prom_ruid;
             // promstart is split into four bytes, low byte first. For example, 0x08000000 gives 00
             // 00 00 08.
-            ProgramConfigInfo.EFPIinfo[8] = (byte)(datainfo.promstart & 0xFF);
-            ProgramConfigInfo.EFPIinfo[9] = (byte)((datainfo.promstart >> 8) & 0xFF);
-            ProgramConfigInfo.EFPIinfo[10] = (byte)((datainfo.promstart >> 16) & 0xFF);
-            ProgramConfigInfo.EFPIinfo[11] = (byte)((datainfo.promstart >> 24) & 0xFF);
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.PROM_P_ADDR] = (byte)(datainfo.promstart & 0xFF);
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.PROM_P_ADDR + 1] = (byte)((datainfo.promstart >> 8) & 0xFF);
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.PROM_P_ADDR + 2] = (byte)((datainfo.promstart >> 16) & 0xFF);
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.PROM_P_ADDR + 3] = (byte)((datainfo.promstart >> 24) & 0xFF);
 
-            ProgramConfigInfo.EFPIinfo[16] = (byte)(datainfo.from_puid);
-            ProgramConfigInfo.EFPIinfo[17] = (byte)(datainfo.from_euid);
-            ProgramConfigInfo.EFPIinfo[18] = (byte)(datainfo.from_kuid);
-            ProgramConfigInfo.EFPIinfo[19] = (byte)(datainfo.from_ruid);
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.FROM_P_UID] = (byte)(datainfo.from_puid);
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.FROM_E_UID] = (byte)(datainfo.from_euid);
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.FROM_K_UID] = (byte)(datainfo.from_kuid);
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.FROM_R_UID] = (byte)(datainfo.from_ruid);
             // ifxromstart uses the same low-byte-first layout as promstart.
-            ProgramConfigInfo.EFPIinfo[20] = (byte)(datainfo.ifxromstart & 0xFF);
-            ProgramConfigInfo.EFPIinfo[21] = (byte)((datainfo.ifxromstart >> 8) & 0xFF);
-            ProgramConfigInfo.EFPIinfo[22] = (byte)((datainfo.ifxromstart >> 16) & 0xFF);
-            ProgramConfigInfo.EFPIinfo[23] = (byte)((datainfo.ifxromstart >> 24) & 0xFF);
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.FROM_P_ADDR] = (byte)(datainfo.ifxromstart & 0xFF);
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.FROM_P_ADDR + 1] = (byte)((datainfo.ifxromstart >> 8) & 0xFF);
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.FROM_P_ADDR + 2] = (byte)((datainfo.ifxromstart >> 16) & 0xFF);
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.FROM_P_ADDR + 3] = (byte)((datainfo.ifxromstart >> 24) & 0xFF);
 
-            ProgramConfigInfo.EFPIinfo[48] = (byte)(datainfo.drom_puid);
-            ProgramConfigInfo.EFPIinfo[49] = (byte)(datainfo.drom_euid);
-            ProgramConfigInfo.EFPIinfo[50] = (byte)(datainfo.drom_kuid);
-            ProgramConfigInfo.EFPIinfo[51] = (byte)(datainfo.drom_ruid);
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.DROM_P_UID] = (byte)(datainfo.drom_puid);
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.DROM_E_UID] = (byte)(datainfo.drom_euid);
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.DROM_K_UID] = (byte)(datainfo.drom_kuid);
+            ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.DROM_R_UID] = (byte)(datainfo.drom_ruid);
             return ProgramConfigInfo;
         }
 
         /// <summary>
         /// GetProgramInfo must have built the block first, or hexinfo is null. This overwrites only
-        /// index 22.
+        /// HEX_CheckSumDisplay.
         /// </summary>
         public static void SetTotalCheckSum(UInt32 totalCheckSum)
         {
-            ProgramConfigInfo.hexinfo[22] = totalCheckSum;
+            ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_CheckSumDisplay] = totalCheckSum;
         }
     }
 

@@ -336,8 +336,8 @@ namespace PRIROLOR.Model
                 return;
             byte[] pio = WriterProgramIO.GetPIOConfig();
             Array.Copy(pio, ConfigResource.ProgramConfigInfo.custinfo, pio.Length);
-            ConfigResource.ProgramConfigInfo.custinfo[24] = WriterProgramIO.GetPortMode();
-            ConfigResource.ProgramConfigInfo.custinfo[25] = WriterProgramIO.VDDSource;
+            ConfigResource.ProgramConfigInfo.custinfo[(int)OffsetAddress.CUST_PARM_ADDR.CUST_IOMUX_PORT] = WriterProgramIO.GetPortMode();
+            ConfigResource.ProgramConfigInfo.custinfo[(int)OffsetAddress.CUST_PARM_ADDR.CUST_IOMUX_VDDSRC] = WriterProgramIO.VDDSource;
         }
 
         private static void GetMPImageCtrlInfo(MPFILE_CONTRL mpfile)

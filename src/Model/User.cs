@@ -292,7 +292,7 @@ namespace PRIROLOR.Model
 
         public static byte GetVryCmd()
         {
-            byte VerifyOption = 0x01;
+            byte VerifyOption = (byte)OffsetAddress.EFPI_VRIFY_CMD.VRY_PER_PAGE;
             uint autoFlag = AutoProgrammeSetting;
             int PROM_BIT = 2;
             // Bit 2 of AutoProgrammeSetting alone decides whether verify option 1 is returned.
@@ -300,7 +300,7 @@ namespace PRIROLOR.Model
             {
                 return VerifyOption;
             }
-            return 0;
+            return (byte)OffsetAddress.EFPI_VRIFY_CMD.NO_VRY;
         }
         #endregion
         #region
@@ -406,10 +406,10 @@ namespace PRIROLOR.Model
             datapost = postData;
             PreimgCtrl = preimgCtrl;
             PostimgCtrl = postimgCtrl;
-            // The checksum runs after the tables are final. It also writes hexinfo[17], and the
-            // next line stores TotalCheckSum, which the IF section sets, into hexinfo[22].
+            // The checksum runs after the tables are final. It also writes HEX_TOTAL_CHKSUM, and the
+            // next line stores TotalCheckSum, which the IF section sets, into HEX_CheckSumDisplay.
             CalcTotalCheckSum(preData, postData, preimgCtrl, postimgCtrl);
-            ConfigResource.ProgramConfigInfo.hexinfo[22] = User.TotalCheckSum;
+            ConfigResource.ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_CheckSumDisplay] = User.TotalCheckSum;
         }
 
 
@@ -686,10 +686,10 @@ namespace PRIROLOR.Model
             TransHelper.CalcCheckSum(data, startaddr, 1024, out totalckslist[4]);
 
             // Slot 5 is the uint sum of slots 0-4 and wraps on overflow. Only this final value is
-            // stored in hexinfo[17].
+            // stored in HEX_TOTAL_CHKSUM.
             for (int i = 0; i < totalckslist.Length - 1; i++)
                 totalckslist[cnt - 1] += totalckslist[i];
-            ConfigResource.ProgramConfigInfo.hexinfo[17] = totalckslist[5];
+            ConfigResource.ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_TOTAL_CHKSUM] = totalckslist[5];
             return totalckslist;
         }
 

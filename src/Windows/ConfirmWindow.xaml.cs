@@ -106,8 +106,8 @@ namespace PRIROLOR.Windows
             MPConfig.Content = string.Empty;
 
             //读取配置
-            byte portmode = ConfigResource.ProgramConfigInfo.custinfo[24];
-            byte powermode = ConfigResource.ProgramConfigInfo.custinfo[25];
+            byte portmode = ConfigResource.ProgramConfigInfo.custinfo[(int)OffsetAddress.CUST_PARM_ADDR.CUST_IOMUX_PORT];
+            byte powermode = ConfigResource.ProgramConfigInfo.custinfo[(int)OffsetAddress.CUST_PARM_ADDR.CUST_IOMUX_VDDSRC];
 
             // The port mode is decoded with the same two-bit rule as the current config, so both
             // panels label it the same way.

@@ -41,7 +41,7 @@ namespace PRIROLOR
             // state.
             switch (WriterProgramIO.GetPortMode() & 3)
             {
-                case 1:
+                case (int)WriterProgramIO.EnumPortMode.carrier:
                     // Setting SelectedIndex raises PortModeCbx_SelectionChanged, which writes
                     // PortMode back and rebuilds the supply list. The assignments below then
                     // repeat that work.
@@ -56,7 +56,7 @@ namespace PRIROLOR
                     // doubles as the list index. A carrier-mode value of 2 has no matching entry.
                     this.VDDSourceCbx.SelectedIndex = (int)WriterProgramIO.VDDSource;
                     break;
-                case 2:
+                case (int)WriterProgramIO.EnumPortMode.Multi:
                     this.PortModeCbx.SelectedIndex = 1;
                     this.CarrierGbx.IsEnabled = false;
                     this.MultiGbx.IsEnabled = true;

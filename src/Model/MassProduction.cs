@@ -167,11 +167,11 @@ namespace PRIROLOR.Model
                     }
                 }
                 reportStr.AppendFormat("写滚码                {0}\r", RollNumber.Enable ? "开启" : "关闭");
-                if (1 == (WriterProgramIO.GetPortMode() & 0x03))
+                if ((int)WriterProgramIO.EnumPortMode.carrier == (WriterProgramIO.GetPortMode() & 0x03))
                 {
                     reportStr.AppendFormat("烧录端口模式      {0}\r", "锁紧座");
                 }
-                else if (2 == (WriterProgramIO.GetPortMode() & 0x03))
+                else if ((int)WriterProgramIO.EnumPortMode.Multi == (WriterProgramIO.GetPortMode() & 0x03))
                 {
                     reportStr.AppendFormat("烧录端口模式      {0}\r", "一拖多");
                 }
@@ -181,7 +181,7 @@ namespace PRIROLOR.Model
                 }
 
                 // 锁紧座才有的功能
-                if (1 == (WriterProgramIO.GetPortMode() & 0x03))
+                if ((int)WriterProgramIO.EnumPortMode.carrier == (WriterProgramIO.GetPortMode() & 0x03))
                 {
                     reportStr.AppendFormat("烧录端口配置\r");
                     reportStr.AppendFormat("VDD        {0}\r", WriterProgramIO.GetPIOConfig()[0] + 1);
@@ -190,7 +190,7 @@ namespace PRIROLOR.Model
                     reportStr.AppendFormat("SCLK       {0}\r", WriterProgramIO.GetPIOConfig()[3] + 1);
                     reportStr.AppendFormat("RST         {0}\r", WriterProgramIO.GetPIOConfig()[4] + 1);
                 }
-                if (2 == (WriterProgramIO.GetPortMode() & 0x03))
+                if ((int)WriterProgramIO.EnumPortMode.Multi == (WriterProgramIO.GetPortMode() & 0x03))
                 {
                     reportStr.AppendFormat("使能一拖多端口\r");
                     if (0 < WriterProgramIO.MultiSplitPort.FindAll(x => x).Count())

@@ -444,7 +444,7 @@ namespace PRIROLOR.Model
             switch (cmdType)
             {
                 /* 全局响应数据包 */
-                case 250:
+                case (byte)CmdType.UCMD_REQ:
                     switch (cmdID)
                     {
                         case (byte)RequestCmdID.REQ_RSTDONE:

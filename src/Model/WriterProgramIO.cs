@@ -70,12 +70,12 @@ namespace PRIROLOR.Model
             byte _portMode;
             if (PortMode == EnumPortMode.Both)
             {
-                _portMode = 1;// 载板切换
+                _portMode = (byte)EnumPortMode.carrier;// 载板切换
                 return _portMode;
             }
             else if (PortMode == EnumPortMode.carrier)
             {
-                _portMode = 1;// 载板切换
+                _portMode = (byte)EnumPortMode.carrier;// 载板切换
                 return _portMode;
             }
             else if (PortMode == EnumPortMode.Multi)

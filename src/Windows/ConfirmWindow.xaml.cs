@@ -41,11 +41,11 @@ namespace PRIROLOR.Windows
 
             // Only the low two bits of the port mode count: 1 shows the socket layout, 2 shows the
             // split ports, and 0 or 3 show the "check" text.
-            if (1 == (WriterProgramIO.GetPortMode() & 3))
+            if ((int)WriterProgramIO.EnumPortMode.carrier == (WriterProgramIO.GetPortMode() & 3))
             {
                 PresentConfig.Content += string.Format("烧录端口模式:{0}\n", "锁紧座");
             }
-            else if (2 == (WriterProgramIO.GetPortMode() & 3))
+            else if ((int)WriterProgramIO.EnumPortMode.Multi == (WriterProgramIO.GetPortMode() & 3))
             {
                 PresentConfig.Content += string.Format("烧录端口模式:{0}\n", "一拖多");
             }
@@ -68,7 +68,7 @@ namespace PRIROLOR.Windows
                     break;
             }
 
-            if (1 == (WriterProgramIO.GetPortMode() & 3))
+            if ((int)WriterProgramIO.EnumPortMode.carrier == (WriterProgramIO.GetPortMode() & 3))
             {
                 PresentConfig.Content += "烧录端口配置:\n";
                 // Pin indices are zero-based, so 1 is added for display; an index of 0 shows as
@@ -79,7 +79,7 @@ namespace PRIROLOR.Windows
                 PresentConfig.Content += string.Format("SWC:{0}\n", WriterProgramIO.pioIndex.SCLK + 1);
                 PresentConfig.Content += string.Format("RST:{0}\n", WriterProgramIO.pioIndex.RST + 1);
             }
-            if (2 == (WriterProgramIO.GetPortMode() & 3))
+            if ((int)WriterProgramIO.EnumPortMode.Multi == (WriterProgramIO.GetPortMode() & 3))
             {
                 PresentConfig.Content += "使能一拖多端口:\n";
                 // The header line is still added when no split port is enabled, leaving an empty
@@ -111,11 +111,11 @@ namespace PRIROLOR.Windows
 
             // The port mode is decoded with the same two-bit rule as the current config, so both
             // panels label it the same way.
-            if (1 == (portmode & 3))
+            if ((int)WriterProgramIO.EnumPortMode.carrier == (portmode & 3))
             {
                 MPConfig.Content += string.Format("烧录端口模式:{0}\n", "锁紧座");
             }
-            else if (2 == (portmode & 3))
+            else if ((int)WriterProgramIO.EnumPortMode.Multi == (portmode & 3))
             {
                 MPConfig.Content += string.Format("烧录端口模式:{0}\n", "一拖多");
             }
@@ -136,7 +136,7 @@ namespace PRIROLOR.Windows
                     MPConfig.Content += "供电方式:内部5V\n";
                     break;
             }
-            if (1 == (portmode & 3))
+            if ((int)WriterProgramIO.EnumPortMode.carrier == (portmode & 3))
             {
                 MPConfig.Content += "烧录端口配置:\n";
                 MPConfig.Content += string.Format("VDD:{0}\n", ConfigResource.ProgramConfigInfo.custinfo[0] + 1);
@@ -145,7 +145,7 @@ namespace PRIROLOR.Windows
                 MPConfig.Content += string.Format("SWC:{0}\n", ConfigResource.ProgramConfigInfo.custinfo[3] + 1);
                 MPConfig.Content += string.Format("RST:{0}\n", ConfigResource.ProgramConfigInfo.custinfo[4] + 1);
             }
-            if (2 == (portmode & 3))
+            if ((int)WriterProgramIO.EnumPortMode.Multi == (portmode & 3))
             {
                 MPConfig.Content += "使能一拖多端口:\n";
                 // Bit i of this byte enables port i + 1. For example, 0x05 enables PIO 1 and PIO

@@ -59,18 +59,18 @@ namespace PRIROLOR
             WriterFW.FirmwareVersionToUpdate = version;
             string str = string.Empty;
             FileIO.ReadFileContent(filepath, ref str);
-            int numBytesPerLine = 131072;
+            int maxSize = 131072;
 
-            uint startAddress = uint.MaxValue;
+            uint paddingValue = uint.MaxValue;
             byte[] binbytes = null;
             uint dataStartAddress = 0;
             uint dataEndAddress = 0;
             uint checkSum = 0;
-            uint binaryFileLength = 0;
-            int invalidRecCount = 0;
+            uint eip = 0;
+            int errcode = 0;
             
-            if (!TransHelper.IHexStrToBins(str, numBytesPerLine, startAddress, ref binbytes,
-                ref dataStartAddress, ref dataEndAddress, ref binaryFileLength, ref checkSum,ref invalidRecCount,ref error))
+            if (!TransHelper.IHexStrToBins(str, maxSize, paddingValue, ref binbytes,
+                ref dataStartAddress, ref dataEndAddress, ref eip, ref checkSum,ref errcode,ref error))
             {
                 MessageBox.Show("固件文件格式有误\n" + error);
                 return;

@@ -31,28 +31,28 @@ namespace PRIROLOR.Model
         public static byte[] DynamicData { get; set; }
         public static void LoadFile(string path, ref string errMsg)
         {
+            string fileName = string.Empty;
+            string extension = string.Empty;
             string content = string.Empty;
-            string type = string.Empty;
-            string strOutput = string.Empty;
-            if (!FileIO.ReadFile(path, ref content, ref type, ref strOutput))
+            if (!FileIO.ReadFile(path, ref fileName, ref extension, ref content))
             {
                 return;
             }
             byte[] bins = null; uint startAddress = 0; uint endAddress = 0; uint EIP = 0; uint chkSum = 0;
-            switch (type.ToLower())
+            switch (extension.ToLower())
             {
                 case ".ihex":
-                    Fix.FileContent = strOutput;
-                    int usedBytes = 0;
+                    Fix.FileContent = content;
+                    int errcode = 0;
                     int dFlashSize = (int)ConfigResource.chipResource.content.info.dromsize;
                     uint padingValue = ConfigResource.chipResource.content.info.drompading;
-                    TransHelper.IHexStrToBins(strOutput, dFlashSize, padingValue, ref bins, ref startAddress,ref endAddress, ref EIP, ref chkSum, ref usedBytes, ref errMsg);
+                    TransHelper.IHexStrToBins(content, dFlashSize, padingValue, ref bins, ref startAddress,ref endAddress, ref EIP, ref chkSum, ref errcode, ref errMsg);
                     Fix.Bins = bins;
                     Fix.StartAddress = startAddress;
                     Fix.Enable = true;
                     break;
                 case ".vhex":
-                    if (!TransHelper.VHexStrToBins(strOutput, ref startAddress, ref bins, ref errMsg))
+                    if (!TransHelper.VHexStrToBins(content, ref startAddress, ref bins, ref errMsg))
                         break;
                     if (Dynamic.Bins != null && Dynamic.StartAddress < bins.Length)
                     {
@@ -64,7 +64,7 @@ namespace PRIROLOR.Model
                         errMsg = "DFlash数据大小超限,请检查";
                         break;
                     }
-                    Fix.FileContent = strOutput;
+                    Fix.FileContent = content;
                     Fix.Bins = bins;
                     Fix.StartAddress = 0;
                     Fix.Enable = true;
@@ -75,15 +75,15 @@ namespace PRIROLOR.Model
                     var br = new System.IO.BinaryReader(fs);
                     var Buffer = br.ReadBytes(length);
                     br.Close();
-                    Fix.FileContent = strOutput;
+                    Fix.FileContent = content;
                     Fix.Bins = Buffer;
                     Fix.StartAddress = 0;
                     Fix.Enable = true;
                     break;
 
                 case ".txt":
-                    Dynamic.FileContent = strOutput;
-                    if (!GetDFlashOfflineData(strOutput, ref bins, ref startAddress, ref errMsg))
+                    Dynamic.FileContent = content;
+                    if (!GetDFlashOfflineData(content, ref bins, ref startAddress, ref errMsg))
                     {
                         break;
                     }

@@ -94,10 +94,10 @@ namespace PRIROLOR.Model
                     {
                         string hexStr = string.Empty;
                         FileIO.ReadFileContent(path, ref hexStr);
-                        byte[] bins = null; UInt32 hexStartAddr = 0x0, hexEndAddr = 0x0, hexChecksum = 0x0; UInt32 hexrecordcnt = 0; int linelen = 0; string range = string.Empty;
+                        byte[] bins = null; UInt32 hexStartAddr = 0x0, hexEndAddr = 0x0, hexChecksum = 0x0; UInt32 hexEIP = 0; int errcode = 0; string errstr = string.Empty;
                         int memSize = (int)ConfigResource.chipResource.content.info.promsize;
                         uint paddingValue = ConfigResource.chipResource.content.info.drompading;
-                        TransHelper.IHexStrToBins(hexStr, memSize, paddingValue, ref bins, ref hexStartAddr, ref hexEndAddr, ref hexrecordcnt, ref hexChecksum, ref linelen, ref range);
+                        TransHelper.IHexStrToBins(hexStr, memSize, paddingValue, ref bins, ref hexStartAddr, ref hexEndAddr, ref hexEIP, ref hexChecksum, ref errcode, ref errstr);
                         BinBytes = bins;
                         StartAddress = (int)hexStartAddr;
                         EndAddress = (int)hexEndAddr;

@@ -34,8 +34,8 @@ namespace PRIROLOR
                 return;
             }
 
-            Dictionary<int, string> dictionary1 = new Dictionary<int, string>();
-            Dictionary<int, string> dictionary2 = new Dictionary<int, string>();
+            Dictionary<int, string> carrierSources = new Dictionary<int, string>();
+            Dictionary<int, string> multiSources = new Dictionary<int, string>();
             // Only the low two bits of the port mode matter: 1 is carrier and 2 is multi. Any
             // other value leaves the mode box unselected, and both group boxes keep their XAML
             // state.
@@ -49,9 +49,9 @@ namespace PRIROLOR
                     this.CarrierGbx.IsEnabled = true;
                     this.MultiGbx.IsEnabled = false;
 
-                    dictionary1.Add(0, "内部供电(3.3V)");
-                    dictionary1.Add(1, "外部供电");
-                    this.VDDSourceCbx.ItemsSource = dictionary1;
+                    carrierSources.Add(0, "内部供电(3.3V)");
+                    carrierSources.Add(1, "外部供电");
+                    this.VDDSourceCbx.ItemsSource = carrierSources;
                     // The dictionary keys run 0..n in insertion order, so the stored supply source
                     // doubles as the list index. A carrier-mode value of 2 has no matching entry.
                     this.VDDSourceCbx.SelectedIndex = (int)WriterProgramIO.VDDSource;
@@ -61,10 +61,10 @@ namespace PRIROLOR
                     this.CarrierGbx.IsEnabled = false;
                     this.MultiGbx.IsEnabled = true;
 
-                    dictionary2.Add(0, "内部供电(3.3V)");
-                    dictionary2.Add(1, "外部供电");
-                    dictionary2.Add(2, "内部供电(5.0V)");
-                    this.VDDSourceCbx.ItemsSource = dictionary2;
+                    multiSources.Add(0, "内部供电(3.3V)");
+                    multiSources.Add(1, "外部供电");
+                    multiSources.Add(2, "内部供电(5.0V)");
+                    this.VDDSourceCbx.ItemsSource = multiSources;
                     this.VDDSourceCbx.SelectedIndex = (int)WriterProgramIO.VDDSource;
                     break;
             }
@@ -675,8 +675,8 @@ namespace PRIROLOR
             if (this.PortModeCbx.SelectedItem == null)
                 return;
             System.Windows.Controls.ComboBoxItem selectedItem = this.PortModeCbx.SelectedItem as System.Windows.Controls.ComboBoxItem;
-            Dictionary<int, string> dictionary1 = new Dictionary<int, string>();
-            Dictionary<int, string> dictionary2 = new Dictionary<int, string>();
+            Dictionary<int, string> carrierSources = new Dictionary<int, string>();
+            Dictionary<int, string> multiSources = new Dictionary<int, string>();
             switch (selectedItem.Name)
             {
                 case "carrier":
@@ -684,9 +684,9 @@ namespace PRIROLOR
                     this.CarrierGbx.IsEnabled = true;
                     this.MultiGbx.IsEnabled = false;
 
-                    dictionary1.Add(0, "内部供电(3.3V)");
-                    dictionary1.Add(1, "外部供电");
-                    this.VDDSourceCbx.ItemsSource = dictionary1;
+                    carrierSources.Add(0, "内部供电(3.3V)");
+                    carrierSources.Add(1, "外部供电");
+                    this.VDDSourceCbx.ItemsSource = carrierSources;
                     this.VDDSourceCbx.SelectedIndex = (int)WriterProgramIO.VDDSource;
                     break;
                 case "multi":
@@ -694,10 +694,10 @@ namespace PRIROLOR
                     this.CarrierGbx.IsEnabled = false;
                     this.MultiGbx.IsEnabled = true;
 
-                    dictionary2.Add(0, "内部供电(3.3V)");
-                    dictionary2.Add(1, "外部供电");
-                    dictionary2.Add(2, "内部供电(5.0V)");
-                    this.VDDSourceCbx.ItemsSource = dictionary2;
+                    multiSources.Add(0, "内部供电(3.3V)");
+                    multiSources.Add(1, "外部供电");
+                    multiSources.Add(2, "内部供电(5.0V)");
+                    this.VDDSourceCbx.ItemsSource = multiSources;
                     break;
             }
         }

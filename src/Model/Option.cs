@@ -59,11 +59,11 @@ namespace PRIROLOR.Model
             // Only the combined UserOptionList and ProtectionOptionList tables are filled here.
             // The per-kind lists built by InitialOptionInfo stay empty, and all lookups below read
             // the combined tables.
-            InitialOptionInfo1();
+            InitialOptionTables();
         }
 
         /// <summary>
-        /// Fills the per-kind lists. The constructor calls InitialOptionInfo1 instead, and no shown
+        /// Fills the per-kind lists. The constructor calls InitialOptionTables instead, and no shown
         /// code reads these lists.
         /// </summary>
         void InitialOptionInfo()
@@ -138,7 +138,7 @@ namespace PRIROLOR.Model
         #endregion
     }
 
-        void InitialOptionInfo1()
+        void InitialOptionTables()
         {
             // The static tables are built here from the constructor. Since only one instance is
             // ever created through GetInstance, this runs once.

@@ -74,7 +74,7 @@ namespace PRIROLOR.Model
             usb = HidDevice.GetInstance();
             usb.ConnectedStatusChanged += ConnectedStatusChanged;
             //监听USB数据接收事件
-            usb.ReceiveDataDelete += ReceiveData;
+            usb.DataReceived += ReceiveData;
             JudgeCompleteBGW.DoWork += JudgeCompleteBGW_DoWork;
             JudgeCompleteBGW.WorkerSupportsCancellation = true;
             JudgeCompleteBGW.RunWorkerAsync();

@@ -30,8 +30,8 @@ namespace PRIROLOR.Windows
             // resource named "app1_0" yields "1_0". The constructor throws if no resource has the
             // prefix, and with several matches the first one reflection returns is used.
             string FWVersion = props.Where(x => x.Name.StartsWith("app")).ToArray()[0].Name.Replace("app", string.Empty);
-            string HDDVersion = props.Where(x => x.Name.StartsWith("phder")).ToArray()[0].Name.Replace("phder", string.Empty);
-            string refrence = $"示例烧录器软件\r\n软件版本 {dllVersion}\r\n主控版本 {FWVersion}\r\n编程头版本 {HDDVersion}" + "\r\n©2021 Sample Corporation.All rights reserved.\r\n";
+            string HeadVersion = props.Where(x => x.Name.StartsWith("phder")).ToArray()[0].Name.Replace("phder", string.Empty);
+            string refrence = $"示例烧录器软件\r\n软件版本 {dllVersion}\r\n主控版本 {FWVersion}\r\n编程头版本 {HeadVersion}" + "\r\n©2021 Sample Corporation.All rights reserved.\r\n";
             ReferenceRTBx.AppendText(refrence);
 
             AddHyperlinkText("http://www.vendor.example/", "www.vendor.example", "官网: ", "\r\n");

@@ -119,7 +119,7 @@ namespace PRIROLOR.Tests
 
             Assert.True(Program.Logged("烧录器固件校验"));
             Assert.Equal(1.0, Program.Progress);
-            Assert.Equal(new uint[] { 0x20221001, 0x08004000, 0x080049C3, 0x12345678 }, MemoryMarshalUInts(writer.Received(0xB9, 1).Single().Data));
+            Assert.Equal(new uint[] { 0x20221001, 0x08004000, 0x080049C3, 0x12345678 }, Words(writer.Received(0xB9, 1).Single().Data));
             var data = writer.Received(0xB9, 8);
             Assert.Equal(WriterFW.BinBytes, Program.Joined(data, 4));
             Assert.Equal(new[] { 0x08004000, 0x08004400, 0x08004800 }, data.Select(x => BitConverter.ToInt32(x.Data, 0)));
@@ -143,7 +143,7 @@ namespace PRIROLOR.Tests
             Assert.False(CMDSet.UpdateHeadFirmware(Program.Write("phder20211130.hfw", "")));
         }
 
-        private static uint[] MemoryMarshalUInts(byte[] data)
+        private static uint[] Words(byte[] data)
         {
             return Enumerable.Range(0, data.Length / 4).Select(i => BitConverter.ToUInt32(data, i * 4)).ToArray();
         }

@@ -40,16 +40,16 @@ namespace PRIROLOR
                 RNFileContentRTbx.Document.Blocks.Clear();
                 RNFileContentRTbx.AppendText(content);
                 // The preview and the parse read the file the same way (UTF-8, as exported).
-                string[] sArry = File.ReadAllLines(op.FileName);
+                string[] lines = File.ReadAllLines(op.FileName);
                 string errmsg = string.Empty;
-                CheckRollNumberFileContentFormat(sArry, ref errmsg);
+                CheckRollNumberFileContentFormat(lines, ref errmsg);
                 // A file with format errors is reported and not taken.
                 if (errmsg != string.Empty)
                 {
                     MessageBox.Show(errmsg);
                     return;
                 }
-                UpdateUIConfigParameters(sArry);
+                UpdateUIConfigParameters(lines);
             }
 
         }
@@ -60,7 +60,7 @@ namespace PRIROLOR
         /// </summary>
         public void LoadDefaultRollNumber()
         {
-            string[] sArry = new string[]{   "rollnumberconfigfile",
+            string[] lines = new string[]{   "rollnumberconfigfile",
                                             "apt32F102",
                                             "0x0",
                                             "1",
@@ -72,7 +72,7 @@ namespace PRIROLOR
                                             "{1,\t8,\tBit0-7,\t1,\t1,\t0,\t{ascii-dec,8,20000}}",
                                             "endofrollnumberconfig"};
 
-            UpdateUIConfigParameters(sArry);
+            UpdateUIConfigParameters(lines);
 
         }
         /// <summary>
@@ -105,10 +105,10 @@ namespace PRIROLOR
             // At most 16 field lines may follow the column-title row.
             if (fieldcount > 16) errMsg += "第5行:域个数设定值超过了允许的最大值(最大值为16)" + "\r\n";
 
-            string fotmatStr = lines[5].Trim();
+            string formatStr = lines[5].Trim();
             // Needs word characters followed by a braced group, e.g. 00000000{00000000}. The
             // pattern is not anchored, so a match anywhere in the line passes.
-            if (!Regex.IsMatch(fotmatStr, @"(\w*)(?=[{]){(.*?)}")) errMsg += "第6行:滚码格式错误" + "\r\n";
+            if (!Regex.IsMatch(formatStr, @"(\w*)(?=[{]){(.*?)}")) errMsg += "第6行:滚码格式错误" + "\r\n";
 
 
             string rewritable = lines[6].Replace("rewritable", null).Trim();
@@ -134,7 +134,7 @@ namespace PRIROLOR
 
             int fieldcount = Convert.ToInt32(lines[4].Trim());
 
-            string fotmatStr = lines[5].Trim();
+            string formatStr = lines[5].Trim();
 
             string rewritable = lines[6].Replace("rewritable", null).Trim();
 
@@ -146,7 +146,7 @@ namespace PRIROLOR
             AddressLblTBx.Text = address;
             LengthLblTBx.Text = length;
             FieldCountLblTBx.Text = fieldcount.ToString();
-            FormatLblTBx.Text = fotmatStr;
+            FormatLblTBx.Text = formatStr;
             RewritableLblTBx.Text = rewritable;
             MaxCountLblTBx.Text = maxcount;
 
@@ -179,7 +179,7 @@ namespace PRIROLOR
             }
             RNFieldDg.ItemsSource = fields;
 
-            RollNumber.RollNumberFile = new RollNumber.StructRollNumberFile(chipstr, address, length, fieldcount.ToString(), fotmatStr, rewritable, maxcount, lstFields);
+            RollNumber.RollNumberFile = new RollNumber.StructRollNumberFile(chipstr, address, length, fieldcount.ToString(), formatStr, rewritable, maxcount, lstFields);
 
         }
 

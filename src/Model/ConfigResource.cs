@@ -182,9 +182,9 @@ namespace PRIROLOR.Model
             PRIROLOR.Properties.Resources _resource = new PRIROLOR.Properties.Resources();
             // Resource properties are internal static, so NonPublic and Static are needed to
             // enumerate them.
-            var properys = _resource.GetType().GetProperties(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static);
+            var properties = _resource.GetType().GetProperties(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static);
             string destinationFilePath2 = string.Empty;
-            foreach (var property in properys)
+            foreach (var property in properties)
             {
                 string checkoutFolderName = string.Empty;
                 foreach (string item in embededResourceSerieses)
@@ -256,8 +256,8 @@ namespace PRIROLOR.Model
             if (dirInfo.Exists) dirInfo.Delete(true);
             Directory.CreateDirectory(User.UserDataFileFolder + "\\FirmwareFile");
             PRIROLOR.Properties.Resources _resource = new PRIROLOR.Properties.Resources();
-            var properys = _resource.GetType().GetProperties(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static);
-            foreach (var property in properys)
+            var properties = _resource.GetType().GetProperties(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static);
+            foreach (var property in properties)
             {
                 string destinationFilePath = string.Empty;
                 // The prefix decides the extension. "app" and "gdp" resources become .fw files,
@@ -316,14 +316,14 @@ namespace PRIROLOR.Model
             return result;
         }
 
-        public static void GetChipResource(string selectedSeries, string selecetedModel, ref string package,
+        public static void GetChipResource(string selectedSeries, string selectedModel, ref string package,
             ref string promSize, ref string dromSize, ref string vol)
         {
             SelectedChip.series = selectedSeries;
-            SelectedChip.model = selecetedModel;
+            SelectedChip.model = selectedModel;
             // chipStr must be set before ChipResourceInfoInitial, which skips loading while it is
             // null.
-            SelectedChip.chipStr = selectedSeries + selecetedModel;
+            SelectedChip.chipStr = selectedSeries + selectedModel;
 
             ChipResourceInfoInitial();
             // A chip whose file can't be read leaves no chip chosen, and nothing to show.

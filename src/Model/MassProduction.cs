@@ -306,11 +306,11 @@ namespace PRIROLOR.Model
             string keyVerify = Encryption.Decrypt(mpCtrlKeys[2], PublicKey);
 
             //校验数据长度计算
-            int customKeyverifyPostion = mpCtrlKeys[0].Length + mpCtrlKeys[1].Length + mpCtrlKeys[2].Length + 3 * Environment.NewLine.Length;
+            int customKeyverifyPosition = mpCtrlKeys[0].Length + mpCtrlKeys[1].Length + mpCtrlKeys[2].Length + 3 * Environment.NewLine.Length;
 
             using (StreamReader reader = new StreamReader(path))
             {
-                string mpfileData = reader.ReadToEnd().Substring(customKeyverifyPostion);
+                string mpfileData = reader.ReadToEnd().Substring(customKeyverifyPosition);
                 mpfileData = Encryption.Decrypt(mpfileData, PublicKey);
                 object result = null;
                 TransHelper.deserializeStrToObj(mpfileData, out result);

@@ -12,7 +12,7 @@ namespace PRIROLOR.Model
         /// A fixed 64-entry permutation. Image byte k is XORed with key[remap[k % 64]], so the key
         /// must have at least 64 bytes.
         /// </summary>
-        private static byte[] defalut_imgidxremap = { 58, 38, 57, 31, 37, 12, 14, 33,
+        private static byte[] default_imgidxremap = { 58, 38, 57, 31, 37, 12, 14, 33,
                                                                    24, 48, 9, 60, 42, 4, 15, 43,
                                                                    3,  11, 34, 55, 36, 52, 51, 45,
                                                                    32, 17, 56, 47, 50, 30, 22, 61,
@@ -163,7 +163,7 @@ namespace PRIROLOR.Model
 
             // 預設的索引表，其位元順序(以低位對高位)：58, 38, 57, ... 53 (參閱regkey_module.c)
             {
-                remap = defalut_imgidxremap;
+                remap = default_imgidxremap;
             }
 
             byte[] key = Encryption.GenerateImageDownloadEncryptionKey();

@@ -502,7 +502,7 @@ namespace PRIROLOR.Model
             /// ROLLNUMBER段
             uint RollOption = 0x8;
             // With encryption at 255 the roll data goes to post; otherwise it goes to pre.
-            // roll_setcion_gen checks the same condition to choose its array.
+            // roll_section_gen checks the same condition to choose its array.
             if (RollNumber.Enable == true)
             {
                 if (Option.GetSelectedValue("Build-In Encrypt") == 255)
@@ -529,22 +529,22 @@ namespace PRIROLOR.Model
             // Secure, IF, DFlash, Roll fixes where each block lands in the data arrays.
             _interval_SE[2] = 0;
             // 存储起点
-            secrue_setcion_gen(ref pre, ref post, ref _interval_SE);
+            secure_section_gen(ref pre, ref post, ref _interval_SE);
             _interval_IF[0] = _interval_SE[1];
             _interval_IF[2] = _interval_SE[3];
 
-            ifx_setcion_gen(ref pre, ref preData, ref post, ref postData, ref _interval_IF);
+            ifx_section_gen(ref pre, ref preData, ref post, ref postData, ref _interval_IF);
 
             // Dram段
             _interval_DR[0] = _interval_IF[1];
             _interval_DR[2] = _interval_IF[3];
 
-            dflash_setcion_gen(ref pre, ref preData, ref post, ref postData, ref _interval_DR);
+            dflash_section_gen(ref pre, ref preData, ref post, ref postData, ref _interval_DR);
             // Roll number段
             _interval_RL[0] = _interval_DR[1];
             _interval_RL[2] = _interval_DR[3];
 
-            roll_setcion_gen(ref pre, ref preData, ref post, ref postData, ref _interval_RL);
+            roll_section_gen(ref pre, ref preData, ref post, ref postData, ref _interval_RL);
             uint PreDataLen = 0, PostDataLen = 0;
 
             // The roll section runs last, so its end indexes are the used length of each data
@@ -693,7 +693,7 @@ namespace PRIROLOR.Model
             return totalckslist;
         }
 
-        public static void secrue_setcion_gen(ref IMG_CONFIG_TYP pre, ref IMG_CONFIG_TYP post, ref uint[] interval)
+        public static void secure_section_gen(ref IMG_CONFIG_TYP pre, ref IMG_CONFIG_TYP post, ref uint[] interval)
         {
             uint pre_psrc = interval[0];
             uint post_psrc = interval[2];
@@ -709,7 +709,7 @@ namespace PRIROLOR.Model
             post.SecureCmdend = ((interval[3]) * 4) + 10 * 4;
 
         }
-        public static void ifx_setcion_gen(ref IMG_CONFIG_TYP pre, ref uint[] preData, ref IMG_CONFIG_TYP post, ref uint[] postData, ref uint[] interval)
+        public static void ifx_section_gen(ref IMG_CONFIG_TYP pre, ref uint[] preData, ref IMG_CONFIG_TYP post, ref uint[] postData, ref uint[] interval)
         {
             uint pre_psrc = interval[0];
             uint post_psrc = interval[2];
@@ -1093,14 +1093,14 @@ namespace PRIROLOR.Model
             post.IFcmdend = (interval[3] * 4) + 10 * 4;
 
         }
-        static private bool dflash_setcion_gen(ref IMG_CONFIG_TYP pre, ref uint[] preData, ref IMG_CONFIG_TYP post, ref uint[] postData, ref uint[] interval)
+        static private bool dflash_section_gen(ref IMG_CONFIG_TYP pre, ref uint[] preData, ref IMG_CONFIG_TYP post, ref uint[] postData, ref uint[] interval)
         {
             /// DFlash检测
             bool ret = false;
             uint nbytes = 0;
             uint entrydepth = 0;
             uint pagesize = ConfigResource.chipResource.content.info.drompagesize;
-            uint destSatrtAddr = 0;
+            uint destStartAddr = 0;
 
             uint pre_psrc = interval[0];
             uint post_psrc = interval[2];
@@ -1119,7 +1119,7 @@ namespace PRIROLOR.Model
                 uint dstarea = 0;
                 uint tempstart = 0;
                 uint readlen = 0;
-                destSatrtAddr = 0;
+                destStartAddr = 0;
 
                 switch (ConfigResource.chipResource.content.info.chipstr)
                 {
@@ -1136,7 +1136,7 @@ namespace PRIROLOR.Model
                         tempstart = 0;
                         dstarea = 0;
                         readlen = 0;
-                        destSatrtAddr = 0;
+                        destStartAddr = 0;
                         for (int tempaddr = 0; tempaddr < 3; tempaddr++)
                         {
                             if (DFlash.GetDataEnable(tempaddr) == false)
@@ -1145,27 +1145,27 @@ namespace PRIROLOR.Model
                             dstarea = (uint)tempaddr;
                             // Enabled sections must appear in increasing offset order and fit
                             // inside the DFlash size. Otherwise the build stops with false.
-                            if ((tempstart < destSatrtAddr) || ((tempstart + nbytes) > entrydepth))
+                            if ((tempstart < destStartAddr) || ((tempstart + nbytes) > entrydepth))
                                 return false;
-                            destSatrtAddr = tempstart;
+                            destStartAddr = tempstart;
                             // From here on, nbytes holds the end offset rather than the length.
                             // For example, offset 0x100 with length 0x80 gives an end of 0x180.
-                            nbytes += destSatrtAddr;
+                            nbytes += destStartAddr;
                             postData[post_psrc++] = ifxcmd_combine(
                                (uint)EFPI_CMD_UID.DSRC_RELOC,
                                (uint)RWFLG.Read,
                                (uint)WMODE.Random,
                                 dstarea, 0, 0);
                             postData[post_psrc++] = 0;
-                            while (destSatrtAddr < nbytes)
+                            while (destStartAddr < nbytes)
                             {
                                 // The loop stops if fewer than 32 words of room remain.
                                 if ((post_psrc + 32)/*四个至少占用的长度*/ >= postData.Length)
                                     return false;
                                 // The last chunk is cut to the bytes that remain. For example,
                                 // with a 512-byte page and 700 bytes, the chunks are 512 and 188.
-                                if ((destSatrtAddr + pagesize) > nbytes)
-                                    readlen = nbytes - destSatrtAddr;
+                                if ((destStartAddr + pagesize) > nbytes)
+                                    readlen = nbytes - destStartAddr;
                                 else
                                     readlen = pagesize;
                                 postData[post_psrc++] = ifxcmd_combine(
@@ -1174,7 +1174,7 @@ namespace PRIROLOR.Model
                                   (uint)WMODE.Random,
                                    dstarea, 0, readlen);
                                 postData[post_psrc++] = ConfigResource.chipResource.content.info.DFlashBase + tempstart;
-                                destSatrtAddr += readlen;
+                                destStartAddr += readlen;
                                 tempstart += readlen;
                             }
                         }
@@ -1198,7 +1198,7 @@ namespace PRIROLOR.Model
                         tempstart = 0;
                         dstarea = 0;
                         readlen = 0;
-                        destSatrtAddr = 0;
+                        destStartAddr = 0;
                         for (int tempaddr = 0; tempaddr < 3; tempaddr++)
                         {
                             if (DFlash.GetDataEnable(tempaddr) == false)
@@ -1206,24 +1206,24 @@ namespace PRIROLOR.Model
                             DFlash.GetSortedOffsetAndLength(tempaddr, ref tempstart, ref nbytes);
                             dstarea = (uint)tempaddr;
                             /// 起始地址需页对齐
-                            if (((tempstart % pagesize) != 0) || (tempstart < destSatrtAddr) || ((tempstart + nbytes) > entrydepth))
+                            if (((tempstart % pagesize) != 0) || (tempstart < destStartAddr) || ((tempstart + nbytes) > entrydepth))
                                 return false;
-                            destSatrtAddr = tempstart;
-                            nbytes += destSatrtAddr;
+                            destStartAddr = tempstart;
+                            nbytes += destStartAddr;
                             postData[post_psrc++] = ifxcmd_combine(
                                (uint)EFPI_CMD_UID.DSRC_RELOC,
                                (uint)RWFLG.Read,
                                (uint)WMODE.Page,
                                 dstarea, 0, 0);
                             postData[post_psrc++] = 0;
-                            while (destSatrtAddr < nbytes)
+                            while (destStartAddr < nbytes)
                             {
                                 if ((post_psrc + 32)/*四个至少占用的长度*/ >= postData.Length)
                                     return false;
                                 // A partial last page is first read in full, then only the
                                 // remaining bytes are written. For example, with a 256-byte page
                                 // and 100 bytes left, the code reads 256 and writes 100.
-                                if ((destSatrtAddr + pagesize) > nbytes)
+                                if ((destStartAddr + pagesize) > nbytes)
                                 {
                                     readlen = pagesize;
                                     postData[post_psrc++] = ifxcmd_combine(
@@ -1232,7 +1232,7 @@ namespace PRIROLOR.Model
                                        (uint)WMODE.Page,
                                         0, 0, readlen);
                                     postData[post_psrc++] = ConfigResource.chipResource.content.info.DFlashBase + tempstart;
-                                    readlen = nbytes - destSatrtAddr;
+                                    readlen = nbytes - destStartAddr;
                                 }
                                 else
                                     readlen = pagesize;
@@ -1242,7 +1242,7 @@ namespace PRIROLOR.Model
                                   (uint)WMODE.Page,
                                    dstarea, 0, readlen);
                                 postData[post_psrc++] = ConfigResource.chipResource.content.info.DFlashBase + tempstart;
-                                destSatrtAddr += readlen;
+                                destStartAddr += readlen;
                                 tempstart += readlen;
                             }
                         }
@@ -1291,7 +1291,7 @@ namespace PRIROLOR.Model
             return (tmp);
         }
 
-        static private bool roll_setcion_gen(ref IMG_CONFIG_TYP pre, ref uint[] preData, ref IMG_CONFIG_TYP post, ref uint[] postData, ref uint[] interval)
+        static private bool roll_section_gen(ref IMG_CONFIG_TYP pre, ref uint[] preData, ref IMG_CONFIG_TYP post, ref uint[] postData, ref uint[] interval)
         {
             bool ret = false;
             uint pre_psrc = interval[0];

@@ -40,7 +40,7 @@ namespace PRIROLOR.Model
         public uint FirmwareVersion { get; set; }
         public uint FirmwareCheckSum { get; set; }
         public uint BootVersion { get; set; }
-        public uint BoardVerison { get; set; }
+        public uint BoardVersion { get; set; }
         public static bool ResetDone { get; set; }
 
         public static int recCnt;
@@ -254,10 +254,10 @@ namespace PRIROLOR.Model
             if (dataLength + 9 > buffer.Count)
                 return;
             //检查数据帧尾
-            byte[] tailer = new byte[2] { buffer[dataLength + 6], buffer[dataLength + 7] };
+            byte[] trailer = new byte[2] { buffer[dataLength + 6], buffer[dataLength + 7] };
             // A bad trailer or a bad checksum is a false start too: its first byte is dropped, so
             // the search moves past this frame.
-            if (0x0D != tailer[0] || 0x0A != tailer[1])
+            if (0x0D != trailer[0] || 0x0A != trailer[1])
             {
                 buffer.RemoveAt(0);
                 return;
@@ -385,7 +385,7 @@ namespace PRIROLOR.Model
 
 
         /* PARAM_ID参数类型定义 */
-        public enum ParamgerCmdID : int
+        public enum ParameterCmdID : int
         {
             PARAM_NOCMD = 0,
             PARAM_GETKEY = 1,
@@ -474,8 +474,8 @@ namespace PRIROLOR.Model
                             WriterFW.FirmwareCheckSum = GetU32num(data, 4);
                             BootVersion = GetU32num(data, 8);
                             WriterFW.BootVersion = GetU32num(data, 8);
-                            BoardVerison = GetU32num(data, 12);
-                            WriterFW.BoardVerison = GetU32num(data, 12);
+                            BoardVersion = GetU32num(data, 12);
+                            WriterFW.BoardVersion = GetU32num(data, 12);
                             break;
 
                         case (byte)RequestCmdID.REQ_CMDSTATE:
@@ -612,10 +612,10 @@ namespace PRIROLOR.Model
                     switch (cmdID)
                     {
                         case (byte)ModeCmdID.MDCMD_PROGINFO_GET:
-                            bool WriterLogEnabel = false;
+                            bool WriterLogEnable = false;
                             bool WriterLCDProgressBarEnable = false;
-                            uint EFPIClockFrequence = 0;
-                            bool _result = CheckOrUpdateWriterParam(data, ref WriterLogEnabel, ref WriterLCDProgressBarEnable, ref EFPIClockFrequence);
+                            uint EFPIClockFrequency = 0;
+                            bool _result = CheckOrUpdateWriterParam(data, ref WriterLogEnable, ref WriterLCDProgressBarEnable, ref EFPIClockFrequency);
                             break;
 
                         default:
@@ -672,7 +672,7 @@ namespace PRIROLOR.Model
 
                     switch (cmdID)
                     {
-                        case (byte)ParamgerCmdID.PARAM_GETKEY:
+                        case (byte)ParameterCmdID.PARAM_GETKEY:
                             // A reply shorter than 32 bytes is dropped without generating a key.
                             byte[] keyBuffer = new byte[32];
                             if (data.Length < keyBuffer.Length)
@@ -680,15 +680,15 @@ namespace PRIROLOR.Model
                             Array.Copy(data, 0, keyBuffer, 0, keyBuffer.Length);
                             Encryption.GenerateProgrammerKey(keyBuffer);
                             break;
-                        case (byte)ParamgerCmdID.PARAM_GETPIO:                  //   4
+                        case (byte)ParameterCmdID.PARAM_GETPIO:                  //   4
                             WriterProgramIO.UnpackPIOData(data);
                             break;
 
-                        case (byte)ParamgerCmdID.PARAM_GETDROM:                 //   5
+                        case (byte)ParameterCmdID.PARAM_GETDROM:                 //   5
                             if (!CheckDROMParam(data))
                             { }
                             break;
-                        case (byte)ParamgerCmdID.PARAM_SIGENCHK:                //6
+                        case (byte)ParameterCmdID.PARAM_SIGENCHK:                //6
                             uint signaturestate = GetU32num(data, 0);
                             break;
 
@@ -830,7 +830,7 @@ namespace PRIROLOR.Model
             SendIFXCmdOnceTask(arg);
         }
         #endregion
-        private int increasement = 0;
+        private int increment = 0;
         private object bufferLock = new object();
         /* 发送数据到USB编程头 */
         private object[] SendCmdTask(object arg)
@@ -895,7 +895,7 @@ namespace PRIROLOR.Model
             int _num = ((EndAddress - StartAddress) % PkgLength == 0 ? (EndAddress - StartAddress) / PkgLength : (EndAddress - StartAddress) / PkgLength + 1);
             // This is the per-package progress step in percent, rounded up. Three packages give
             // 34.
-            increasement = (_num == 0 ? 100 : (100 / _num) + 1);
+            increment = (_num == 0 ? 100 : (100 / _num) + 1);
             byte[] temp = buffer;
             int tempLength = 0;
             byte[] lowbuffer = new byte[PkgLength + 4];
@@ -994,7 +994,7 @@ namespace PRIROLOR.Model
             byte subidx = (byte)obj[8];
 
             int _num = ((EndAddress - StartAddress) % PkgLength == 0 ? (EndAddress - StartAddress) / PkgLength : (EndAddress - StartAddress) / PkgLength + 1);
-            increasement = (_num == 0 ? 100 : (100 / _num) + 1);
+            increment = (_num == 0 ? 100 : (100 / _num) + 1);
             byte[] temp = buffer;
             int tempLength = 0;
             // Each package has a 6-byte header: cmdidx, subidx, a 16-bit little-endian offset and
@@ -1095,7 +1095,7 @@ namespace PRIROLOR.Model
             // otherwise it adds 1 even when the range divides exactly. It is also based on
             // PkgLength, while each request below covers PkgLength*4 bytes.
             int _num = ((EndAddress - StartAddress) / PkgLength == 0 ? 1 : (EndAddress - StartAddress) / PkgLength + 1);
-            increasement = (_num == 0 ? 100 : (100 / _num) + 1);
+            increment = (_num == 0 ? 100 : (100 / _num) + 1);
             byte[] temp = buffer;
             int tempLength = 0;
             int offsetCnt = 0;
@@ -1387,7 +1387,7 @@ namespace PRIROLOR.Model
         }
 
         //读回并检查编程器配置
-        public bool CheckOrUpdateWriterParam(byte[] data, ref bool WriterLogEnable, ref bool WriterLCDProgressBar, ref uint EFPIClockFrequence)
+        public bool CheckOrUpdateWriterParam(byte[] data, ref bool WriterLogEnable, ref bool WriterLCDProgressBar, ref uint EFPIClockFrequency)
         {
             try
             {
@@ -1396,7 +1396,7 @@ namespace PRIROLOR.Model
                 // false.
                 WriterLogEnable = data[0] != 0 ? true : false;
                 WriterLCDProgressBar = data[0] != 0 ? true : false;
-                EFPIClockFrequence = TransHelper.CombineWordFrom4byte(data, 4, true);
+                EFPIClockFrequency = TransHelper.CombineWordFrom4byte(data, 4, true);
             }
             catch (Exception)
             {
@@ -1447,7 +1447,7 @@ namespace PRIROLOR.Model
             UInt32 FirmwareVersion;
             UInt32 FirmwareCheckSum;
             UInt32 BootVersion;
-            UInt32 BoardVerison;
+            UInt32 BoardVersion;
         }
         /// <summary>
         /// Pack = 1 removes padding, so field offsets match the byte layout that the

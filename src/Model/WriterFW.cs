@@ -37,7 +37,7 @@ namespace PRIROLOR.Model
         public static uint FirmwareVersion { set; get; }
         public static uint FirmwareCheckSum { set; get; }
         public static uint BootVersion { set; get; }
-        public static uint BoardVerison { set; get; }
+        public static uint BoardVersion { set; get; }
         /// <summary>
         /// Kept apart from FirmwareVersion so the running version and the one being installed can
         /// be compared before an update.

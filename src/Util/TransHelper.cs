@@ -496,10 +496,10 @@ namespace PRIROLOR.Util
             }
             return u32Num;
         }
-        public static byte CalcCheckSum(List<byte> bytes, UInt16 datelen)
+        public static byte CalcCheckSum(List<byte> bytes, UInt16 datalen)
         {
             int checkSum = 0;
-            for (int i = 0; i < datelen; i++)
+            for (int i = 0; i < datalen; i++)
             {
                 checkSum += bytes[i];
             }

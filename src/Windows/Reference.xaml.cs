@@ -9,7 +9,7 @@ using System.Windows.Navigation;
 namespace PRIROLOR.Windows
 {
     /// <summary>
-    /// Refrence.xaml 的交互逻辑
+    /// Reference.xaml 的交互逻辑
     /// </summary>
     public partial class Reference : Window
     {
@@ -31,8 +31,8 @@ namespace PRIROLOR.Windows
             // prefix, and with several matches the first one reflection returns is used.
             string FWVersion = props.Where(x => x.Name.StartsWith("app")).ToArray()[0].Name.Replace("app", string.Empty);
             string HeadVersion = props.Where(x => x.Name.StartsWith("phder")).ToArray()[0].Name.Replace("phder", string.Empty);
-            string refrence = $"示例烧录器软件\r\n软件版本 {dllVersion}\r\n主控版本 {FWVersion}\r\n编程头版本 {HeadVersion}" + "\r\n©2021 Sample Corporation.All rights reserved.\r\n";
-            ReferenceRTBx.AppendText(refrence);
+            string reference = $"示例烧录器软件\r\n软件版本 {dllVersion}\r\n主控版本 {FWVersion}\r\n编程头版本 {HeadVersion}" + "\r\n©2021 Sample Corporation.All rights reserved.\r\n";
+            ReferenceRTBx.AppendText(reference);
 
             AddHyperlinkText("http://www.vendor.example/", "www.vendor.example", "官网: ", "\r\n");
         }

@@ -26,7 +26,7 @@ namespace PRIROLOR.Tests
             foreach (string step in new[] { "读取烧录器版本", "检查USB连接", "读取烧录器参数", "读取烧录端口配置" })
                 Assert.True(Program.Logged(step + " 成功"), step);
             Assert.Equal(0x20220915u, WriterFW.FirmwareVersion);
-            Assert.Equal(0x3u, WriterFW.BoardVerison);
+            Assert.Equal(0x3u, WriterFW.BoardVersion);
             Assert.Equal(WriterProgramIO.EnumPortMode.Multi, WriterProgramIO.PortMode);
             Assert.Equal(4u, WriterProgramIO.pioIndex.VDD);
             Assert.Equal(new[] { true, false, true }, WriterProgramIO.MultiSplitPort.GetRange(0, 3));

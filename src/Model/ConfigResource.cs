@@ -141,7 +141,6 @@ namespace PRIROLOR.Model
                     using (JsonTextReader jsonTextReader = new JsonTextReader(streamReader))
                     {
                         JObject _jObject = (JObject)JToken.ReadFrom(jsonTextReader);
-                        string v = _jObject.ToString();
                         model = JsonConvert.DeserializeObject<ChipModelFile>(_jObject.ToString());
                     }//using JsonTextReader
                 }//using StreamReader
@@ -160,7 +159,7 @@ namespace PRIROLOR.Model
         public void AddUserManualFile()
         {
             // The destination file name matches the embedded resource name.
-            string destinationFilePath = string.Format(User.UserDataFileFolder + "\\AttachFile\\用户手册.pdf");
+            string destinationFilePath = User.UserDataFileFolder + "\\AttachFile\\用户手册.pdf";
             Directory.CreateDirectory(User.UserDataFileFolder + "\\AttachFile");
             ConvertResourceFileToLocal("用户手册", destinationFilePath);
         }
@@ -168,7 +167,7 @@ namespace PRIROLOR.Model
         private void AddConfigMapFile()
         {
             Directory.CreateDirectory(User.UserDataFileFolder + "\\ConfigMap");
-            string destinationFilePath = string.Format(User.UserDataFileFolder + "\\ConfigMap\\ChipModel.json");
+            string destinationFilePath = User.UserDataFileFolder + "\\ConfigMap\\ChipModel.json";
             ConvertResourceFileToLocal("ChipModel", destinationFilePath);
 
             var configMapFolder = User.UserDataFileFolder + "\\ConfigMap";
@@ -187,15 +186,14 @@ namespace PRIROLOR.Model
             foreach (var property in properties)
             {
                 string checkoutFolderName = string.Empty;
-                foreach (string item in embededResourceSerieses)
+                foreach (string series in embededResourceSerieses)
                 {
-                    var series = item;
                     if (property.Name.StartsWith(series))
                     {
                         // The series prefix is removed from the resource name to get the model
                         // file name. For example, "F1021E6M6" is written to
                         // ConfigMap\ALMENEXF1021\E6M6.json.
-                        destinationFilePath2 = string.Format(User.UserDataFileFolder + $"\\ConfigMap\\ALMENEX{series}\\{property.Name.Replace(series, string.Empty)}.json");
+                        destinationFilePath2 = User.UserDataFileFolder + $"\\ConfigMap\\ALMENEX{series}\\{property.Name.Replace(series, string.Empty)}.json";
                         ConvertResourceFileToLocal(property.Name, destinationFilePath2);
                     }
                 }
@@ -264,12 +262,12 @@ namespace PRIROLOR.Model
                 // and "phder" resources become .hfw files.
                 if (property.Name.StartsWith("app") || property.Name.StartsWith("gdp"))
                 {
-                    destinationFilePath = string.Format(User.UserDataFileFolder + $"\\FirmwareFile\\{property.Name}.fw");
+                    destinationFilePath = User.UserDataFileFolder + $"\\FirmwareFile\\{property.Name}.fw";
                     ConvertResourceFileToLocal(property.Name, destinationFilePath);
                 }
                 if (property.Name.StartsWith("phder"))
                 {
-                    destinationFilePath = string.Format(User.UserDataFileFolder + $"\\FirmwareFile\\{property.Name}.hfw");
+                    destinationFilePath = User.UserDataFileFolder + $"\\FirmwareFile\\{property.Name}.hfw";
                     ConvertResourceFileToLocal(property.Name, destinationFilePath);
                 }
             }
@@ -290,7 +288,7 @@ namespace PRIROLOR.Model
             Dictionary<int, string> result = new Dictionary<int, string>();
             foreach (string item in seriesSet)
             {
-                result.Add(result.Count, item.ToString());
+                result.Add(result.Count, item);
             }
             return result;
         }
@@ -310,7 +308,7 @@ namespace PRIROLOR.Model
             Dictionary<int, string> result = new Dictionary<int, string>();
             foreach (string item in modelSet)
             {
-                result.Add(result.Count, item.ToString());
+                result.Add(result.Count, item);
             }
 
             return result;
@@ -359,7 +357,6 @@ namespace PRIROLOR.Model
                     using (JsonTextReader jsonTextReader = new JsonTextReader(streamReader))
                     {
                         JObject _jObject = (JObject)JToken.ReadFrom(jsonTextReader);
-                        string v = _jObject.ToString();
                         chipResource = JsonConvert.DeserializeObject<ChipResourceFile>(_jObject.ToString());
                     }//using JsonTextReader
                 }//using StreamReader
@@ -422,9 +419,8 @@ namespace PRIROLOR.Model
 
             if (RollNumber.Enable)
             {
-                // A Rewritable value of "1" selects 0x35. Any other value stores -0x36
-                // reinterpreted as a UInt32.
-                ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_ROLL_CHG_ABLE] = "1" == RollNumber.RollNumberFile.Rewritable ? 0x35u : unchecked((UInt32)(-0x36));
+                // A Rewritable value of "1" selects 0x35. Any other value stores 0xFFFFFFCA.
+                ProgramConfigInfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_ROLL_CHG_ABLE] = "1" == RollNumber.RollNumberFile.Rewritable ? 0x35u : 0xFFFFFFCAu;
             }
             else
             {
@@ -474,7 +470,7 @@ namespace PRIROLOR.Model
             if (0xFF == Option.GetSelectedValue("Build-In Encrypt"))
                 ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.PROM_P_UID] = (byte)datainfo.prom_puid;
             else
-                ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.PROM_P_UID] = (byte)0x05;
+                ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.PROM_P_UID] = 0x05;
             ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.PROM_E_UID] = (byte)datainfo.prom_euid;
             ProgramConfigInfo.EFPIinfo[(int)OffsetAddress.EFPI_PARM_ADDR.PROM_R_UID] = (byte)datainfo.prom_ruid;
             // promstart is split into four bytes, low byte first. For example, 0x08000000 gives 00

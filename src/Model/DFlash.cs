@@ -272,8 +272,7 @@ namespace PRIROLOR.Model
         {
             Fix.FileContent = content;
             byte[] bin = null;
-            int usedbytes = 0;
-            uint addr = 0, endaddr = 0, eip = 0;
+            uint addr = 0;
             // Content that doesn't parse is reported and leaves the data as it was.
             if (!TransHelper.VHexStrToBins(content, ref addr, ref bin, ref errstr))
                 return;
@@ -289,7 +288,7 @@ namespace PRIROLOR.Model
         {
             Dynamic.FileContent = content;
             byte[] bin = null;
-            uint addr = 0, endaddr = 0, eip = 0;
+            uint addr = 0;
             if (!GetDFlashOfflineData(content, ref bin, ref addr, ref errstr))
                 return;
             Dynamic.Bins = bin;
@@ -503,7 +502,6 @@ namespace PRIROLOR.Model
         static public string[] getlines(string content, string rn, int startline, int endline)
         {
             string tempc = "";
-            string line = "";
             int linecnt = 0;
             string[] strlines = null;
             if (startline < 1 || !(startline < endline))

@@ -139,7 +139,6 @@ namespace PRIROLOR.Model
         /// <returns>加密成功返回加密后的字符串，失败返回null</returns>
         public static string Encrypt(string indata, string sKey)
         {
-            string strout = "";
             string strtemp = "";
             DESCryptoServiceProvider des = new DESCryptoServiceProvider();
             System.IO.MemoryStream mStream = new System.IO.MemoryStream();
@@ -219,8 +218,6 @@ namespace PRIROLOR.Model
             {
                 return null;
             }
-
-            StringBuilder ret = new StringBuilder();
 
             return System.Text.Encoding.UTF8.GetString(mStream.ToArray());
 

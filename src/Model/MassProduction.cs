@@ -233,7 +233,7 @@ namespace PRIROLOR.Model
 
             User.UpdateImageCtrl(ref preImgCtrl, ref preData, ref postImgCtrl, ref postData);
 
-            UInt32[] chkW = User.CalcTotalCheckSum(preData, postData, preImgCtrl, postImgCtrl);
+            User.CalcTotalCheckSum(preData, postData, preImgCtrl, postImgCtrl);
             hexinfo.hexinfo[(int)OffsetAddress.HEX_PARM_ADDR.HEX_CheckSumDisplay] = User.TotalCheckSum;
 
             #endregion
@@ -298,7 +298,6 @@ namespace PRIROLOR.Model
         {
             // 0:密钥类型 1:校验数据长度 2:校验数据
             string[] mpCtrlKeys = File.ReadAllLines(path, Encoding.Default);
-            string custPublicKey = mpCtrlKeys[0];
 
             //读取key校验数据
             PublicKey = "XXXXXXXX";

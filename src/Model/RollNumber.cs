@@ -372,7 +372,7 @@ namespace PRIROLOR.Model
                         headOffset = 0;
                         for (int j = 0; j < RollNumberFile.Fields[i].RepmapStr.Split(',').Length; j++)
                         {
-                            headOffset = (UInt16)(headOffset + (UInt16)(RollNumberFile.Fields[i].RepmapStr.Split(',')[j].Length) + 2);
+                            headOffset = (UInt16)(headOffset + RollNumberFile.Fields[i].RepmapStr.Split(',')[j].Length + 2);
                             byteLen[0] = (byte)(headOffset & 0xff);
                             byteLen[1] = (byte)((headOffset >> 8) & 0xff);
                             remapStr = remapStr + RemapEncoding.GetString(byteLen);

@@ -159,19 +159,15 @@ namespace PRIROLOR.Model
             // image. BinBytes must already be loaded.
             byte[] enBins = new byte[BinBytes.Length];
             Array.Copy(BinBytes, enBins, BinBytes.Length);
-            byte[] remap = new byte[64];
-
             // 預設的索引表，其位元順序(以低位對高位)：58, 38, 57, ... 53 (參閱regkey_module.c)
-            {
-                remap = default_imgidxremap;
-            }
+            byte[] remap = default_imgidxremap;
 
             byte[] key = Encryption.GenerateImageDownloadEncryptionKey();
             int tail = BinBytes.Length;
             for (int k = 0, j = 0; k < tail; k++)
             {
                 j = k % remap.Length;
-                enBins[k] = (byte)(BinBytes[k] ^ (byte)key[remap[j]]);
+                enBins[k] = (byte)(BinBytes[k] ^ key[remap[j]]);
             }
 
             return enBins;

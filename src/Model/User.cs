@@ -224,9 +224,9 @@ namespace PRIROLOR.Model
         public static void ModifyAutoProgramSetting(bool enableOrNot, uint bitMask)
         {
             if (enableOrNot == true)
-                AutoProgrammeSetting = AutoProgrammeSetting | (uint)bitMask;
+                AutoProgrammeSetting = AutoProgrammeSetting | bitMask;
             else
-                AutoProgrammeSetting = (uint)((AutoProgrammeSetting & ~bitMask) & AutoProgrammeMask);
+                AutoProgrammeSetting = (AutoProgrammeSetting & ~bitMask) & AutoProgrammeMask;
         }
         
         /// <summary>
@@ -251,16 +251,16 @@ namespace PRIROLOR.Model
             /// <summary> Erase IFx before programming </summary>
             uint IFEERASE_BIT = 0x100;
             /// <summary> Reset Chip after programming </summary>
-            uint RESETITEM_BIT = 0x200; ;
+            uint RESETITEM_BIT = 0x200;
 
-            autoFlag |= ((uint)0x1 << BLANK_BIT);
+            autoFlag |= (1u << BLANK_BIT);
             if (EmptyCheck)
-                autoFlag |= ((uint)0x1 << FULLEMPTYCHECK_BIT);
+                autoFlag |= (1u << FULLEMPTYCHECK_BIT);
             // A Build-In Encrypt value of 255 leaves DATA_BIT clear; any other value sets bit 4.
             if(255 != Option.GetSelectedValue("Build-In Encrypt"))
-                autoFlag |= ((uint)0x1 << DATA_BIT);
+                autoFlag |= (1u << DATA_BIT);
             // The blank bit and the roll-code bit are always set.
-            autoFlag |= ((uint)0x1 << ROLCODE_BIT);
+            autoFlag |= (1u << ROLCODE_BIT);
 
             // MAPEERASE_BIT takes the value 4 here, so setting bit 0 maps to 0x4.
             MAPEERASE_BIT = ONEDEFINE_BIT;
@@ -272,20 +272,19 @@ namespace PRIROLOR.Model
             {
                 if ((tmpAutoFlag & 0x1) != 0)
                 {
-                    autoFlag |= (uint)EraseBitArray[i];
+                    autoFlag |= EraseBitArray[i];
                 }
                 tmpAutoFlag >>= 1;
             }
-            ;
             if (RollNumber.Enable == true)
             {
-                autoFlag |= ((uint)0x1 << EXTEND_START_BIT); ;
+                autoFlag |= (1u << EXTEND_START_BIT);
             }
 
             int ALLDEFINE_BIT = 5;
             if (DFlash.Enable == true)
             {
-                autoFlag |= ((uint)0x1 << ALLDEFINE_BIT); ;
+                autoFlag |= (1u << ALLDEFINE_BIT);
             }
             return autoFlag;
         }
@@ -296,7 +295,7 @@ namespace PRIROLOR.Model
             uint autoFlag = AutoProgrammeSetting;
             int PROM_BIT = 2;
             // Bit 2 of AutoProgrammeSetting alone decides whether verify option 1 is returned.
-            if ((autoFlag & ((uint)0x1 << PROM_BIT)) != 0)
+            if ((autoFlag & (1u << PROM_BIT)) != 0)
             {
                 return VerifyOption;
             }
@@ -319,7 +318,7 @@ namespace PRIROLOR.Model
         {
             int fwprgOpt = 0;
             byte[] buf = FileIO.StructToBytes(PreimgCtrl);
-            int len = (ushort)Marshal.SizeOf(PreimgCtrl);
+            int len = Marshal.SizeOf(PreimgCtrl);
 
             // 写入烧录机升级配置指令
             byte[] BufWi1 = new byte[2 + 8 + 1024] ;
@@ -353,7 +352,7 @@ namespace PRIROLOR.Model
         {
             int fwprgOpt = 0;
             byte[] buf = FileIO.StructToBytes(PostimgCtrl);
-            int len = (ushort)Marshal.SizeOf(PostimgCtrl);
+            int len = Marshal.SizeOf(PostimgCtrl);
             // 写入烧录机升级配置指令
             byte[] BufWi1 = new byte[2 + 8 + 1024];
             BufWi1[0] = (byte)IMG_CONFIG_INDX.IMG_CFG_SE ;
@@ -559,14 +558,14 @@ namespace PRIROLOR.Model
                 Array.Resize(ref preData, (int)PreDataLen);
             }
             else
-                Array.Resize(ref preData, (int)1);
+                Array.Resize(ref preData, 1);
             if (PostDataLen > 0 && PostDataLen < postData.Length)
             {
 
                 Array.Resize(ref postData, (int)PostDataLen);
             }
             else
-                Array.Resize(ref postData, (int)1);
+                Array.Resize(ref postData, 1);
 
 
 
@@ -627,7 +626,7 @@ namespace PRIROLOR.Model
             for (int i = 0; i < cnt; i++)
                 totalckslist[i] = 0;
             // 固定置为40
-            ushort cfgrom_ctrl_bytes = (UInt16)(10 * 4);
+            ushort cfgrom_ctrl_bytes = 10 * 4;
 
 
 
@@ -639,26 +638,26 @@ namespace PRIROLOR.Model
             // control struct plus up to 8192-40 bytes of its data table.
             TransHelper.CalcCheckSum(FileIO.StructToBytes(ConfigResource.ProgramConfigInfo), startaddr, stopaddr, out totalckslist[0]);
             /// <summary> 配置命令序列1 </summary>
-            startaddr = (UInt16)0x00U;
+            startaddr = 0;
             stopaddr = cfgrom_ctrl_bytes;
             TransHelper.CalcCheckSum(FileIO.StructToBytes(PreimgCtrl),
                 startaddr, stopaddr, out readchecksum);
             totalckslist[1] += readchecksum;
             /// <summary> 升级镜像1 </summary>
-            startaddr = (UInt16)0x00U;
+            startaddr = 0;
             stopaddr = (UInt16)(8192 - cfgrom_ctrl_bytes);
 
             TransHelper.CalcCheckSum(TransHelper.UInt32ArrToBytes(preData), startaddr, stopaddr, out readchecksum);
             totalckslist[1] += readchecksum;
 
             /// <summary> 配置命令序列2 </summary>
-            startaddr = (UInt16)0x00U;
+            startaddr = 0;
             stopaddr = cfgrom_ctrl_bytes;
             TransHelper.CalcCheckSum(FileIO.StructToBytes(PostimgCtrl),
             startaddr, stopaddr, out readchecksum);
             totalckslist[2] += readchecksum;
             /// <summary> 升级镜像2 </summary>
-            startaddr = (UInt16)0x00U;
+            startaddr = 0;
             stopaddr = (UInt16)(8192 - cfgrom_ctrl_bytes);
 
             TransHelper.CalcCheckSum(TransHelper.UInt32ArrToBytes(postData), startaddr, stopaddr, out readchecksum);
@@ -742,7 +741,7 @@ namespace PRIROLOR.Model
                         // Every command sequence starts with the IF page size word, followed by
                         // the unlock command and its two key words and a count of 1. The same four
                         // words come before each later write that needs the flash unlocked.
-                        postData[post_psrc++] = (uint)ConfigResource.chipResource.content.info.ifxrompagesize;/// 实际页大小
+                        postData[post_psrc++] = ConfigResource.chipResource.content.info.ifxrompagesize;/// 实际页大小
                         postData[post_psrc++] = IF_KEY_CMD | ConfigResource.chipResource.content.info.from_kuid;
                         postData[post_psrc++] = IF_KEY_WORD0;
                         postData[post_psrc++] = IF_KEY_WORD1;
@@ -796,7 +795,7 @@ namespace PRIROLOR.Model
                         #endregion
                         break;
                     case "APT32F172":
-                        postData[post_psrc++] = (uint)ConfigResource.chipResource.content.info.ifxrompagesize;/// 实际页大小
+                        postData[post_psrc++] = ConfigResource.chipResource.content.info.ifxrompagesize;/// 实际页大小
                         postData[post_psrc++] = IF_KEY_CMD | ConfigResource.chipResource.content.info.from_kuid;
                         postData[post_psrc++] = IF_KEY_WORD0;
                         postData[post_psrc++] = IF_KEY_WORD1;
@@ -808,8 +807,7 @@ namespace PRIROLOR.Model
                         // TotalCheckSum is the source checksum plus the packed option indexes. It
                         // is written at RollNumberBase and again at +120, each time followed by
                         // its bitwise complement at the next word.
-                        uint CheckSumVerify = (uint)SourceFile.CheckSumVerify;
-                        TotalCheckSum = CheckSumVerify + CalcOptionCheckSum();
+                        TotalCheckSum = (uint)SourceFile.CheckSumVerify + CalcOptionCheckSum();
                         postData[post_psrc++] = TotalCheckSum;
 
                         postData[post_psrc++] = IF_WRITE_CMD | ConfigResource.chipResource.content.info.from_puid;
@@ -889,7 +887,7 @@ namespace PRIROLOR.Model
                         #region 用户选项及滚码修改
                         if (Option.GetSelectedValue("Build-In Encrypt") == 255)
                         {
-                            postData[post_psrc++] = (uint)ConfigResource.chipResource.content.info.ifxrompagesize;/// 实际页大小
+                            postData[post_psrc++] = ConfigResource.chipResource.content.info.ifxrompagesize;/// 实际页大小
                             postData[post_psrc++] = IF_KEY_CMD | ConfigResource.chipResource.content.info.from_kuid;
                             postData[post_psrc++] = IF_KEY_WORD0;
                             postData[post_psrc++] = IF_KEY_WORD1;
@@ -982,7 +980,7 @@ namespace PRIROLOR.Model
 
                             // When encryption is not 255, the roll, checksum and version steps go
                             // into pre and the user option write goes into post.
-                            preData[pre_psrc++] = (uint)ConfigResource.chipResource.content.info.ifxrompagesize;/// 实际页大小
+                            preData[pre_psrc++] = ConfigResource.chipResource.content.info.ifxrompagesize;/// 实际页大小
                             preData[pre_psrc++] = IF_KEY_CMD | ConfigResource.chipResource.content.info.from_kuid;
                             preData[pre_psrc++] = IF_KEY_WORD0;
                             preData[pre_psrc++] = IF_KEY_WORD1;
@@ -1032,7 +1030,7 @@ namespace PRIROLOR.Model
                             preData[pre_psrc++] = ConfigResource.chipResource.content.info.RollNumberBase + ConfigResource.chipResource.content.info.RollNumberOffset;
 
                             #region 用户配置选项
-                            postData[post_psrc++] = (uint)ConfigResource.chipResource.content.info.ifxrompagesize;/// 实际页大小
+                            postData[post_psrc++] = ConfigResource.chipResource.content.info.ifxrompagesize;/// 实际页大小
                             postData[post_psrc++] = IF_KEY_CMD | ConfigResource.chipResource.content.info.from_kuid;
                             postData[post_psrc++] = IF_KEY_WORD0;
                             postData[post_psrc++] = IF_KEY_WORD1;
@@ -1096,7 +1094,6 @@ namespace PRIROLOR.Model
         static private bool dflash_section_gen(ref IMG_CONFIG_TYP pre, ref uint[] preData, ref IMG_CONFIG_TYP post, ref uint[] postData, ref uint[] interval)
         {
             /// DFlash检测
-            bool ret = false;
             uint nbytes = 0;
             uint entrydepth = 0;
             uint pagesize = ConfigResource.chipResource.content.info.drompagesize;
@@ -1268,8 +1265,7 @@ namespace PRIROLOR.Model
             ///DROM段存储结束
             pre.Dromcmdend = (interval[1] * 4) + 10 * 4;
             post.Dromcmdend = (interval[3] * 4) + 10 * 4;
-            ret = true;
-            return ret;
+            return true;
         }
 
         /// <summary>
@@ -1293,7 +1289,6 @@ namespace PRIROLOR.Model
 
         static private bool roll_section_gen(ref IMG_CONFIG_TYP pre, ref uint[] preData, ref IMG_CONFIG_TYP post, ref uint[] postData, ref uint[] interval)
         {
-            bool ret = false;
             uint pre_psrc = interval[0];
             uint post_psrc = interval[2];
             pre.rollStrustart = (interval[0] * 4) + 10 * 4;
@@ -1386,8 +1381,7 @@ namespace PRIROLOR.Model
             ///ROLL段存储结束
             pre.rollStruend = (interval[1] * 4) + 10 * 4;
             post.rollStruend = (interval[3] * 4) + 10 * 4;
-            ret = true;
-            return ret;
+            return true;
         }
 
         #endregion

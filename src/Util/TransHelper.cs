@@ -89,8 +89,7 @@ namespace PRIROLOR.Util
             //第[0]行内容为空,应从[1]行开始提取record
             for (int i = 1; i < nLen; i++)
             {
-                string tempStrLine = texts[i];
-                string strLine = tempStrLine;
+                string strLine = texts[i];
                 if (!Regex.IsMatch(strLine, @"[A-Fa-f0-9]+", RegexOptions.Multiline))
                 {
                     errcode = 2;
@@ -248,13 +247,12 @@ namespace PRIROLOR.Util
 
         public static bool getFwBinsChecksum(byte[] binbytes, uint flashPading, out uint Checksum)
         {
-            bool ret = false;
             Int64 checksum = 0;
             Int64 val = 0;
             Checksum = 0;
             if (null == binbytes)
                 return false;
-            int binlen = (int)binbytes.Length;
+            int binlen = binbytes.Length;
             int dwordcount = binlen / 4;
             int dwordremain = binlen % 4;
             int i = 0;
@@ -289,7 +287,7 @@ namespace PRIROLOR.Util
             Int64 val = 0;
             if (null == binbytes)
                 return 0;
-            int binlen = (int)binbytes.Length;
+            int binlen = binbytes.Length;
             int dwordcount = binlen / 4;
             int dwordremain = binlen % 4;
             int i = 0;
@@ -533,9 +531,7 @@ namespace PRIROLOR.Util
         //蓝牙传输的校验和计算方法
         public static void CalcCheckSum(byte[] data, ushort offset, ushort Endpoint, out uint chksum)
         {
-            bool ret = false;
             chksum = 0;
-            int i = data.Length;
             if ((Endpoint % 4) != 0)
                 return;
             if (data.Length > Endpoint)
@@ -633,7 +629,7 @@ namespace PRIROLOR.Util
             {
                 for (int i = 0; i < 4; i++)
                 {
-                    buf[i + offset] = (byte)((uint)(data & 0xFF));
+                    buf[i + offset] = (byte)(data & 0xFF);
                     data = (data >> 8);
                 }
             }
@@ -641,7 +637,7 @@ namespace PRIROLOR.Util
             {
                 for (int i = 0; i < 4; i++)
                 {
-                    buf[3 - i + offset] = (byte)((uint)(data & 0xFF));
+                    buf[3 - i + offset] = (byte)(data & 0xFF);
                     data = (data >> 8);
                 }
             }
@@ -653,7 +649,7 @@ namespace PRIROLOR.Util
             bool ret = false;
             chksum = 0;
             int idx = 0;
-            int len = (int)bins.Length;
+            int len = bins.Length;
             int remainder = 0;
             while (idx < len)
             {

@@ -198,13 +198,12 @@ namespace PRIROLOR.Model
         }
         private void UnpackCacheBufferBGW_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            string str = (string)e.UserState;
             int progress = e.ProgressPercentage;
 
             switch (e.UserState)
             {
                 case "progress":
-                    ReportProgressUpdateUI((object)progress);
+                    ReportProgressUpdateUI(progress);
                     break;
                 default:
                     break;
@@ -280,7 +279,7 @@ namespace PRIROLOR.Model
             ParseData(cmdType, cmdID, data);
             Monitor.Exit(dataLock);
 
-            //十一、完成
+            //完成
             buffer.RemoveRange(0, dataLength + 9);
 
         }
@@ -541,7 +540,7 @@ namespace PRIROLOR.Model
                             // A finished reply goes to the request queue here. Only a 0x33 result
                             // is ever queued, so failed commands are never matched by the send
                             // loops and end in their timeout.
-                            reply.Finish = (data[0] == 0x33 ? true : false);
+                            reply.Finish = data[0] == 0x33;
                             if (reply.Finish)
                                 requestDataQueue.Append(reply);
 
@@ -593,11 +592,9 @@ namespace PRIROLOR.Model
                             await Task.Run(() => ReportStatus(progressEvent));
                             break;
                         case (byte)RequestCmdID.REQ_FWSTATE:
-                            uint backdata = GetU32num(data, 0) & 0xff;
                             break;
 
                         case (byte)RequestCmdID.REQ_PROGRESS:
-                            int ProcessCount = (int)GetU32num(data, 0);
                             break;
                         default:
                             break;
@@ -615,7 +612,7 @@ namespace PRIROLOR.Model
                             bool WriterLogEnable = false;
                             bool WriterLCDProgressBarEnable = false;
                             uint EFPIClockFrequency = 0;
-                            bool _result = CheckOrUpdateWriterParam(data, ref WriterLogEnable, ref WriterLCDProgressBarEnable, ref EFPIClockFrequency);
+                            CheckOrUpdateWriterParam(data, ref WriterLogEnable, ref WriterLCDProgressBarEnable, ref EFPIClockFrequency);
                             break;
 
                         default:
@@ -632,12 +629,6 @@ namespace PRIROLOR.Model
 
                         case (byte)EFPICmd.EFPICMD_DIRECT:                        //6
                             IFX.ReadBack.AddRange(data);
-                            // The guard avoids dividing by zero when no expected read length has
-                            // been set.
-                            if(IFX.ReadLengthMax!=0)
-                            {
-                                double progress = ((double)(IFX.ReadBack.Count)) / ((double)(IFX.ReadLengthMax));
-                            }
                             // recCnt counts raw read-back frames. The IFX send tasks reset it to
                             // zero before each transfer.
                             recCnt++;
@@ -689,7 +680,6 @@ namespace PRIROLOR.Model
                             { }
                             break;
                         case (byte)ParameterCmdID.PARAM_SIGENCHK:                //6
-                            uint signaturestate = GetU32num(data, 0);
                             break;
 
 
@@ -900,7 +890,6 @@ namespace PRIROLOR.Model
             int tempLength = 0;
             byte[] lowbuffer = new byte[PkgLength + 4];
             int offsetCnt = 0;
-            int d = 0;
             watcher = new Stopwatch();
             watcher.Restart();
             TotalTimeCostWatcher = new Stopwatch();
@@ -932,7 +921,6 @@ namespace PRIROLOR.Model
                     delay(50);
                 offsetCnt += tempLength;
 
-                d++;
                 //等待返回
                 
                 for (; watcher.ElapsedMilliseconds < timeOut;)
@@ -957,8 +945,6 @@ namespace PRIROLOR.Model
             //检查是否所有包都返回正常
             if(correct == _num)
             {
-                byte[] ReadBack = DFlash.DFlashReadBack.ToArray();
-                string _str = System.Text.Encoding.UTF8.GetString(ReadBack, 0, ReadBack.Length);
                 
 
                 errors[0] = data.Finish;
@@ -1001,7 +987,6 @@ namespace PRIROLOR.Model
             // a 16-bit little-endian length, followed by the payload.
             byte[] lowbuffer = new byte[PkgLength + 6];
             int offsetCnt = 0;
-            int d = 0;
             watcher = new Stopwatch();
             watcher.Restart();
             Stopwatch TotalTimeCostWatcher = new Stopwatch();
@@ -1028,7 +1013,6 @@ namespace PRIROLOR.Model
                 lowbuffer[5] = (byte)(tempLength>>8 & 0xFF);
                 usb.SendBytes(TXCmdPack(cmdtype, cmdid, lowbuffer, (ushort)(tempLength + 6)));
                 offsetCnt += tempLength;
-                d++;
                 //等待返回
 
                 for (; watcher.ElapsedMilliseconds < timeOut;)
@@ -1053,8 +1037,6 @@ namespace PRIROLOR.Model
             //检查是否所有包都返回正常
             if (correct == _num)
             {
-                byte[] ReadBack = DFlash.DFlashReadBack.ToArray();
-                string _str = System.Text.Encoding.UTF8.GetString(ReadBack, 0, ReadBack.Length);
 
 
                 errors[0] = data.Finish;
@@ -1096,15 +1078,11 @@ namespace PRIROLOR.Model
             // PkgLength, while each request below covers PkgLength*4 bytes.
             int _num = ((EndAddress - StartAddress) / PkgLength == 0 ? 1 : (EndAddress - StartAddress) / PkgLength + 1);
             increment = (_num == 0 ? 100 : (100 / _num) + 1);
-            byte[] temp = buffer;
             int tempLength = 0;
             int offsetCnt = 0;
-            int j = 0;
             recCnt = 0;
             watcher = new Stopwatch();
             watcher.Restart();
-            Stopwatch TotalTimeCostWatcher = new Stopwatch();
-            TotalTimeCostWatcher.Restart();
             object[] errors = new object[3];
             
             StructReceiveData data = new StructReceiveData();
@@ -1150,7 +1128,6 @@ namespace PRIROLOR.Model
                 }
                 offsetCnt += tempLength;
 
-                j++;
                 //等待返回
                 for (; watcher.ElapsedMilliseconds < timeOut;)
                     {
@@ -1186,18 +1163,12 @@ namespace PRIROLOR.Model
             byte ruid = (byte)obj[7];
 
 
-            byte[] temp = buffer;
             int tempLength = 0;
             int offsetCnt = 0;
-            int j = 0;
 
             recCnt = 0;
             watcher = new Stopwatch();
             watcher.Restart();
-            Stopwatch TotalTimeCostWatcher = new Stopwatch();
-            TotalTimeCostWatcher.Restart();
-            object[] errors = new object[3];
-            StructReceiveData data = new StructReceiveData();
 
             // A single request for PkgLength bytes at StartAddress. It does not wait for an
             // acknowledgement, and replies arrive only through ParseData.
@@ -1394,8 +1365,8 @@ namespace PRIROLOR.Model
                 // Both flags are taken from data[0]. The clock frequency is read from four bytes
                 // at offset 4, so payloads shorter than 8 bytes are expected to throw and return
                 // false.
-                WriterLogEnable = data[0] != 0 ? true : false;
-                WriterLCDProgressBar = data[0] != 0 ? true : false;
+                WriterLogEnable = data[0] != 0;
+                WriterLCDProgressBar = data[0] != 0;
                 EFPIClockFrequency = TransHelper.CombineWordFrom4byte(data, 4, true);
             }
             catch (Exception)

@@ -241,7 +241,6 @@ namespace PRIROLOR
             if (RNFieldDg.Items == null || RNFieldDg.SelectedItem == null) return;
 
             int index;
-            ObservableCollection<RollNumber.StructRNField> fields;
             switch (((TextBox)sender).Name)
             {
                 case "FieldNameLblTBx":
@@ -249,44 +248,37 @@ namespace PRIROLOR
                     // is also the index into Fields.
                     index = RNFieldDg.Items.IndexOf(RNFieldDg.SelectedItem);
                     RollNumber.RollNumberFile.Fields[index].Name = ((TextBox)sender).Text;
-                    fields = new ObservableCollection<RollNumber.StructRNField>(RollNumber.RollNumberFile.Fields);
                     RNFieldDg.ItemsSource = RollNumber.RollNumberFile.Fields;
                     break;
                 case "FieldWidthLblTBx":
                     index = RNFieldDg.Items.IndexOf(RNFieldDg.SelectedItem);
                     RollNumber.RollNumberFile.Fields[index].BitWidth = ((TextBox)sender).Text;
 
-                    fields = new ObservableCollection<RollNumber.StructRNField>(RollNumber.RollNumberFile.Fields);
                     RNFieldDg.ItemsSource = RollNumber.RollNumberFile.Fields;
                     break;
                 case "FieldBitDespLblTbx":
                     index = RNFieldDg.Items.IndexOf(RNFieldDg.SelectedItem);
                     RollNumber.RollNumberFile.Fields[index].BitDesp = ((TextBox)sender).Text;
-                    fields = new ObservableCollection<RollNumber.StructRNField>(RollNumber.RollNumberFile.Fields);
                     RNFieldDg.ItemsSource = RollNumber.RollNumberFile.Fields;
                     break;
                 case "FieldRollEnLblTbx":
                     index = RNFieldDg.Items.IndexOf(RNFieldDg.SelectedItem);
                     RollNumber.RollNumberFile.Fields[index].RollEn = ((TextBox)sender).Text;
-                    fields = new ObservableCollection<RollNumber.StructRNField>(RollNumber.RollNumberFile.Fields);
                     RNFieldDg.ItemsSource = RollNumber.RollNumberFile.Fields;
                     break;
                 case "FieldChgEnLblTbx":
                     index = RNFieldDg.Items.IndexOf(RNFieldDg.SelectedItem);
                     RollNumber.RollNumberFile.Fields[index].ChgEn = ((TextBox)sender).Text;
-                    fields = new ObservableCollection<RollNumber.StructRNField>(RollNumber.RollNumberFile.Fields);
                     RNFieldDg.ItemsSource = RollNumber.RollNumberFile.Fields;
                     break;
                 case "FieldPriorLblTbx":
                     index = RNFieldDg.Items.IndexOf(RNFieldDg.SelectedItem);
                     RollNumber.RollNumberFile.Fields[index].Prior = ((TextBox)sender).Text;
-                    fields = new ObservableCollection<RollNumber.StructRNField>(RollNumber.RollNumberFile.Fields);
                     RNFieldDg.ItemsSource = RollNumber.RollNumberFile.Fields;
                     break;
                 case "FieldRepmapStrLblTBx":
                     index = RNFieldDg.Items.IndexOf(RNFieldDg.SelectedItem);
                     RollNumber.RollNumberFile.Fields[index].RepmapStr = ((TextBox)sender).Text;
-                    fields = new ObservableCollection<RollNumber.StructRNField>(RollNumber.RollNumberFile.Fields);
                     RNFieldDg.ItemsSource = RollNumber.RollNumberFile.Fields;
                     break;
             }

@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 
 namespace PRIROLOR
 {
@@ -13,8 +14,8 @@ namespace PRIROLOR
     /// </summary>
     public partial class ZIFCFGWindow : Window, INotifyPropertyChanged
     {
-        private static List<ZIFCFGWindow.ZIFPortInfo> ports = new List<ZIFCFGWindow.ZIFPortInfo>();
-        private List<ZIFCFGWindow.ZIFPortInfo> options = new List<ZIFCFGWindow.ZIFPortInfo>();
+        private static List<ZIFPortInfo> ports = new List<ZIFPortInfo>();
+        private List<ZIFPortInfo> options = new List<ZIFPortInfo>();
 
         public ZIFCFGWindow()
         {
@@ -54,7 +55,7 @@ namespace PRIROLOR
                     this.VDDSourceCbx.ItemsSource = carrierSources;
                     // The dictionary keys run 0..n in insertion order, so the stored supply source
                     // doubles as the list index. A carrier-mode value of 2 has no matching entry.
-                    this.VDDSourceCbx.SelectedIndex = (int)WriterProgramIO.VDDSource;
+                    this.VDDSourceCbx.SelectedIndex = WriterProgramIO.VDDSource;
                     break;
                 case (int)WriterProgramIO.EnumPortMode.Multi:
                     this.PortModeCbx.SelectedIndex = 1;
@@ -65,7 +66,7 @@ namespace PRIROLOR
                     multiSources.Add(1, "外部供电");
                     multiSources.Add(2, "内部供电(5.0V)");
                     this.VDDSourceCbx.ItemsSource = multiSources;
-                    this.VDDSourceCbx.SelectedIndex = (int)WriterProgramIO.VDDSource;
+                    this.VDDSourceCbx.SelectedIndex = WriterProgramIO.VDDSource;
                     break;
             }
             
@@ -158,150 +159,150 @@ namespace PRIROLOR
         /// gives pins 1..28 (values 0..27). Any other model string gives only pins 4..25 (values
         /// 3..24), which keeps the first three and last three pins out of a custom layout.
         /// </summary>
-        private void InitialPorts(ref List<ZIFCFGWindow.ZIFPortInfo> ports, string model)
+        private void InitialPorts(ref List<ZIFPortInfo> ports, string model)
         {
             ports.Clear();
             if ("default" == model)
             {
-                ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+                ports.Add(new ZIFPortInfo()
                 {
                     PortNo = "1",
                     Value = "0"
                 });
-                ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+                ports.Add(new ZIFPortInfo()
                 {
                     PortNo = "2",
                     Value = "1"
                 });
-                ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+                ports.Add(new ZIFPortInfo()
                 {
                     PortNo = "3",
                     Value = "2"
                 });
             }
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "4",
                 Value = "3"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "5",
                 Value = "4"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "6",
                 Value = "5"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "7",
                 Value = "6"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "8",
                 Value = "7"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "9",
                 Value = "8"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "10",
                 Value = "9"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "11",
                 Value = "10"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "12",
                 Value = "11"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "13",
                 Value = "12"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "14",
                 Value = "13"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "15",
                 Value = "14"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "16",
                 Value = "15"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "17",
                 Value = "16"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "18",
                 Value = "17"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "19",
                 Value = "18"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "20",
                 Value = "19"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "21",
                 Value = "20"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "22",
                 Value = "21"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "23",
                 Value = "22"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "24",
                 Value = "23"
             });
-            ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+            ports.Add(new ZIFPortInfo()
             {
                 PortNo = "25",
                 Value = "24"
             });
             if ("default" == model)
             {
-                ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+                ports.Add(new ZIFPortInfo()
                 {
                     PortNo = "26",
                     Value = "25"
                 });
-                ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+                ports.Add(new ZIFPortInfo()
                 {
                     PortNo = "27",
                     Value = "26"
                 });
-                ports.Add(new ZIFCFGWindow.ZIFPortInfo()
+                ports.Add(new ZIFPortInfo()
                 {
                     PortNo = "28",
                     Value = "27"
@@ -316,142 +317,142 @@ namespace PRIROLOR
         private void InitialOptions()
         {
             this.Options.Clear();
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "1",
                 Value = "0"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "2",
                 Value = "1"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "3",
                 Value = "2"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "4",
                 Value = "3"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "5",
                 Value = "4"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "6",
                 Value = "5"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "7",
                 Value = "6"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "8",
                 Value = "7"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "9",
                 Value = "8"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "10",
                 Value = "9"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "11",
                 Value = "10"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "12",
                 Value = "11"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "13",
                 Value = "12"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "14",
                 Value = "13"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "15",
                 Value = "14"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "16",
                 Value = "15"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "17",
                 Value = "16"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "18",
                 Value = "17"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "19",
                 Value = "18"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "20",
                 Value = "19"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "21",
                 Value = "20"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "22",
                 Value = "21"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "23",
                 Value = "22"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "24",
                 Value = "23"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "25",
                 Value = "24"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "26",
                 Value = "25"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "27",
                 Value = "26"
             });
-            this.Options.Add(new ZIFCFGWindow.ZIFPortInfo()
+            this.Options.Add(new ZIFPortInfo()
             {
                 PortNo = "28",
                 Value = "27"
@@ -463,17 +464,17 @@ namespace PRIROLOR
         /// never hold the backing list itself. Set replaces the backing list with a copy of the
         /// given items.
         /// </summary>
-        public ObservableCollection<ZIFCFGWindow.ZIFPortInfo> Options
+        public ObservableCollection<ZIFPortInfo> Options
         {
             get
             {
-                ObservableCollection<ZIFCFGWindow.ZIFPortInfo> res = new ObservableCollection<ZIFCFGWindow.ZIFPortInfo>();
-                this.options.ForEach((Action<ZIFCFGWindow.ZIFPortInfo>)(item => res.Add(item)));
+                ObservableCollection<ZIFPortInfo> res = new ObservableCollection<ZIFPortInfo>();
+                this.options.ForEach(item => res.Add(item));
                 return res;
             }
             set
             {
-                this.options = ((IEnumerable<ZIFCFGWindow.ZIFPortInfo>)value).ToList<ZIFCFGWindow.ZIFPortInfo>();
+                this.options = value.ToList();
             }
         }
 
@@ -486,16 +487,16 @@ namespace PRIROLOR
         /// </summary>
         private void PortsDropDownOpened(object sender, EventArgs e)
         {
-            object selected = ((System.Windows.Controls.ComboBox)sender).SelectedValue;
+            object selected = ((ComboBox)sender).SelectedValue;
             this.InitialPorts(ref ports, "custom");
-            ports.RemoveAll(x => sender != this.VDDCbx && x.Value == (this.VDDCbx.SelectedItem as ZIFCFGWindow.ZIFPortInfo)?.Value);
-            ports.RemoveAll(x => sender != this.SWDCbx && x.Value == (this.SWDCbx.SelectedItem as ZIFCFGWindow.ZIFPortInfo)?.Value);
-            ports.RemoveAll(x => sender != this.GNDCbx && x.Value == (this.GNDCbx.SelectedItem as ZIFCFGWindow.ZIFPortInfo)?.Value);
-            ports.RemoveAll(x => sender != this.SCKCbx && x.Value == (this.SCKCbx.SelectedItem as ZIFCFGWindow.ZIFPortInfo)?.Value);
-            ports.RemoveAll(x => sender != this.RSTCbx && x.Value == (this.RSTCbx.SelectedItem as ZIFCFGWindow.ZIFPortInfo)?.Value);
-            this.Options = new ObservableCollection<ZIFCFGWindow.ZIFPortInfo>((IEnumerable<ZIFCFGWindow.ZIFPortInfo>)ports);
-            ((System.Windows.Controls.ComboBox)sender).ItemsSource = this.Options;
-            ((System.Windows.Controls.ComboBox)sender).SelectedValue = selected;
+            ports.RemoveAll(x => sender != this.VDDCbx && x.Value == (this.VDDCbx.SelectedItem as ZIFPortInfo)?.Value);
+            ports.RemoveAll(x => sender != this.SWDCbx && x.Value == (this.SWDCbx.SelectedItem as ZIFPortInfo)?.Value);
+            ports.RemoveAll(x => sender != this.GNDCbx && x.Value == (this.GNDCbx.SelectedItem as ZIFPortInfo)?.Value);
+            ports.RemoveAll(x => sender != this.SCKCbx && x.Value == (this.SCKCbx.SelectedItem as ZIFPortInfo)?.Value);
+            ports.RemoveAll(x => sender != this.RSTCbx && x.Value == (this.RSTCbx.SelectedItem as ZIFPortInfo)?.Value);
+            this.Options = new ObservableCollection<ZIFPortInfo>(ports);
+            ((ComboBox)sender).ItemsSource = this.Options;
+            ((ComboBox)sender).SelectedValue = selected;
         }
 
         /// <summary>
@@ -512,11 +513,11 @@ namespace PRIROLOR
                 return;
             }
 
-            uint vddIndex = Convert.ToUInt32(((ZIFCFGWindow.ZIFPortInfo)this.VDDCbx.SelectedItem).Value);
-            uint swdIndex = Convert.ToUInt32(((ZIFCFGWindow.ZIFPortInfo)this.SWDCbx.SelectedItem).Value);
-            uint gndIndex = Convert.ToUInt32(((ZIFCFGWindow.ZIFPortInfo)this.GNDCbx.SelectedItem).Value);
-            uint sckIndex = Convert.ToUInt32(((ZIFCFGWindow.ZIFPortInfo)this.SCKCbx.SelectedItem).Value);
-            uint rstIndex = Convert.ToUInt32(((ZIFCFGWindow.ZIFPortInfo)this.RSTCbx.SelectedItem).Value);
+            uint vddIndex = Convert.ToUInt32(((ZIFPortInfo)this.VDDCbx.SelectedItem).Value);
+            uint swdIndex = Convert.ToUInt32(((ZIFPortInfo)this.SWDCbx.SelectedItem).Value);
+            uint gndIndex = Convert.ToUInt32(((ZIFPortInfo)this.GNDCbx.SelectedItem).Value);
+            uint sckIndex = Convert.ToUInt32(((ZIFPortInfo)this.SCKCbx.SelectedItem).Value);
+            uint rstIndex = Convert.ToUInt32(((ZIFPortInfo)this.RSTCbx.SelectedItem).Value);
 
             // This local list shadows the static ports field within this method.
             List<uint> ports = new List<uint>() { vddIndex, swdIndex, gndIndex, sckIndex, rstIndex };
@@ -575,7 +576,7 @@ namespace PRIROLOR
         {
             if (this.ZIFCFGTypeCbx.SelectedItem == null)
                 return;
-            System.Windows.Controls.ComboBoxItem selectedItem = this.ZIFCFGTypeCbx.SelectedItem as System.Windows.Controls.ComboBoxItem;
+            ComboBoxItem selectedItem = this.ZIFCFGTypeCbx.SelectedItem as ComboBoxItem;
       
             switch (selectedItem.Name)
             {
@@ -670,11 +671,11 @@ namespace PRIROLOR
         /// Writes the chosen mode straight into PortMode when the selection changes, before OK is
         /// pressed. The supply list gains the 5.0V entry only in multi mode.
         /// </summary>
-        private void PortModeCbx_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        private void PortModeCbx_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (this.PortModeCbx.SelectedItem == null)
                 return;
-            System.Windows.Controls.ComboBoxItem selectedItem = this.PortModeCbx.SelectedItem as System.Windows.Controls.ComboBoxItem;
+            ComboBoxItem selectedItem = this.PortModeCbx.SelectedItem as ComboBoxItem;
             Dictionary<int, string> carrierSources = new Dictionary<int, string>();
             Dictionary<int, string> multiSources = new Dictionary<int, string>();
             switch (selectedItem.Name)
@@ -687,7 +688,7 @@ namespace PRIROLOR
                     carrierSources.Add(0, "内部供电(3.3V)");
                     carrierSources.Add(1, "外部供电");
                     this.VDDSourceCbx.ItemsSource = carrierSources;
-                    this.VDDSourceCbx.SelectedIndex = (int)WriterProgramIO.VDDSource;
+                    this.VDDSourceCbx.SelectedIndex = WriterProgramIO.VDDSource;
                     break;
                 case "multi":
                     WriterProgramIO.PortMode = WriterProgramIO.EnumPortMode.Multi;

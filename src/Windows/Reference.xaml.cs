@@ -58,8 +58,7 @@ namespace PRIROLOR.Windows
             p.Inlines.Add(aLink);
             p.Inlines.Add(new Run(TextAfterLink));
 
-            MouseButtonEventHandler mouseDown = new MouseButtonEventHandler(OpenLink);
-            aLink.MouseDown += mouseDown;
+            aLink.MouseDown += OpenLink;
             aLink.Cursor = Cursors.Hand;
 
             ReferenceRTBx.Document.Blocks.Add(p);

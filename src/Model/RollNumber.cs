@@ -335,8 +335,8 @@ namespace PRIROLOR.Model
                 ROLL_NUM_CFG.paritymap[i] = (byte)Array.IndexOf(orgOrder, sortedparity[i], i > 0 && sortedparity[i] == sortedparity[i - 1] ? ROLL_NUM_CFG.paritymap[i - 1] + 1 : 0);
             }
 
-            // This assignment stores a copy of the struct. The strmap offsets filled in the loop
-            // below go into the local copy and never reach RollNumberControlStruct.
+            // This assignment stores a copy of the struct, but the copy shares its fld array, so
+            // the strmap offsets filled in the loop below reach RollNumberControlStruct too.
             RollNumberControlStruct = ROLL_NUM_CFG;
 
             //填寫 remapstring to 成員 swtring RollNumberRemapStr

@@ -63,8 +63,8 @@ namespace PRIROLOR.Model
         }
 
         /// <summary>
-        /// Fills the per-kind lists. The constructor calls InitialOptionTables instead, and no shown
-        /// code reads these lists.
+        /// Fills the per-kind lists. The constructor calls InitialOptionTables instead, and no code
+        /// reads these lists.
         /// </summary>
         void InitialOptionInfo()
         {
